@@ -1,0 +1,26 @@
+namespace Selbevex.Scripts.Entities
+{
+	using Selbevex.Scripts.Entities.Enemies;
+	using System;
+	using UnityEngine;
+
+	public class Player : MonoBehaviour
+	{	
+		#region Events
+
+        public static event Action<Collider2D> Hit;
+
+		#endregion
+
+
+
+
+		private void OnTriggerEnter2D(Collider2D other)
+		{
+			if(Hit != null)
+			{
+				Hit(other);
+			}
+		}
+	}
+}

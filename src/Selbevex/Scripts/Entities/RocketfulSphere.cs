@@ -1,0 +1,9 @@
+using Selbevex.Scripts.Controllers;
+using UnityEngine;
+
+namespace Selbevex.Scripts.Entities
+{
+    public class RocketfulSphere : Enemy
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Selbevex.Scripts.Views
+{
+    public class PleaseWaitOverlay : MonoBehaviour
+    {
+    }
+}
