@@ -66,9 +66,12 @@ namespace Controllers
 
         public void ChangeViewInstant(ContentType contentType)
         {
+            CurrentView = contentType;
+            SwitchViews(Views[contentType]);
+            ViewChanged?.Invoke(CurrentView);
         }
 
-        public void ChangeView(ContentType contentType, Action intermissionCallback, Action finishCallback)
+        public void ChangeView(ContentType contentType, Action intermissionCallback = null, Action finishCallback = null)
         {
             GameObject newView = null;
             switch (contentType)

@@ -70,9 +70,11 @@ namespace Selbevex.Scripts.Controllers
 
         private bool _isRestorationSuccess;
 
-        private const string _productValidationUrl = "http://203.0.113.10:8080/validateProduct";
+        [SerializeField] private string _validationServerAddress = "http://203.0.113.10:8080";
 
-        private const string _subscriptionValidationUrl = "http://203.0.113.10:8080/validateSubscription";
+        private string _productValidationUrl => _validationServerAddress + "/validateProduct";
+
+        private string _subscriptionValidationUrl => _validationServerAddress + "/validateSubscription";
 
         private readonly PanLog _log = new(typeof(IAPController).Name);
         public bool IsInitialized => _mStoreController != null && _mStoreExtensionProvider != null;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Selbevex.Scripts.Constants;
 using Selbevex.Scripts.Controllers;
 using Selbevex.Scripts.Entities.Avatars;
 using Selbevex.Scripts.Utilities;

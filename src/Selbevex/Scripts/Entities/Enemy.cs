@@ -42,7 +42,7 @@ namespace Selbevex.Scripts.Entities
                 return;
             }
 
-            var padding = ((Vector2)-offset).normalized * 2.0f;
+            var padding = ((Vector2)(-offset)).normalized * 2.0f;
             WarningSign.transform.position =
                 (Vector2)Game.Instance.GameSceneController.CameraController.PlayerCamera.transform.position +
                 offset.Value + padding;

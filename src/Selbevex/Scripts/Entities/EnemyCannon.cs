@@ -1,5 +1,4 @@
 using System;
-using Facebook.Unity;
 using Selbevex;
 using Selbevex.Scripts.Controllers;
 using Selbevex.Scripts.DataContainers.CustomizationItems;

@@ -1,6 +1,5 @@
 namespace Selbevex.Scripts.Entities
 {
-	using Selbevex.Scripts.Entities.Enemies;
 	using System;
 	using UnityEngine;
 

@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using GoogleMobileAds.Api;
 using Selbevex.Scripts.Controllers;
 using Selbevex.Scripts.DataContainers.CustomizationItems;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
-using UnityEngine.UI.Extensions.Tweens;
 using Views;
 using Random = System.Random;
 

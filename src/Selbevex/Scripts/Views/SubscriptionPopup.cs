@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Selbevex.Scripts.Controllers;
-using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using System.Collections;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using System;
 using Selbevex.Scripts.Controllers;
 

@@ -1,4 +1,3 @@
-using Selbevex.Scripts.Constants;
 using Selbevex.Scripts.Controllers;
 using Selbevex.Scripts.DataContainers.CustomizationItems;
 using Selbevex.Scripts.Interfaces;

@@ -1,0 +1,12 @@
+namespace Selbevex.Scripts.Controllers
+{
+    public enum GameMode
+    {
+        Endless,
+        Arcade,
+        Fury,
+        Enemies,
+        Waves,
+        TimeTrial
+    }
+}

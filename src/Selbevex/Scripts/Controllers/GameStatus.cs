@@ -1,0 +1,10 @@
+namespace Selbevex.Scripts.Controllers
+{
+    public enum GameStatus
+    {
+        Intro,
+        Playing,
+        Paused,
+        GameOver
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Selbevex.Scripts.DTO
+{
+    [Serializable]
+    public class SubscriptionDataDTO
+    {
+        public long ExpireDate;
+    }
+}

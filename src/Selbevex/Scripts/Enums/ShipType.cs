@@ -1,0 +1,10 @@
+namespace Selbevex.Scripts.Enums
+{
+    public enum ShipType
+    {
+        Default,
+        Dart,
+        Falcon,
+        Custom
+    }
+}

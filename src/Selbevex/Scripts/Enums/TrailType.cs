@@ -1,0 +1,9 @@
+namespace Selbevex.Scripts.Enums
+{
+    public enum TrailType
+    {
+        Default,
+        Neon,
+        Comet
+    }
+}

@@ -1,0 +1,11 @@
+using Selbevex.Scripts.DataContainers.CustomizationItems;
+
+namespace Selbevex.Scripts.Interfaces
+{
+    public interface IFuryModeHandler
+    {
+        void OnFuryModeEnter(FuryData furyData);
+
+        void OnFuryModeExit(int rocketExplosionCount);
+    }
+}

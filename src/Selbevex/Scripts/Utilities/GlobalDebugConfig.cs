@@ -1,0 +1,7 @@
+namespace Selbevex.Scripts.Utilities
+{
+    public static class GlobalDebugConfig
+    {
+        public const bool UseCameraSkew = false;
+    }
+}

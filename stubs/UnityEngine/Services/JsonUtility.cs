@@ -1,0 +1,217 @@
+// Stands in for UnityEngine.JsonUtility: maps the fields Unity serializes (public or [SerializeField], not
+// static, readonly or [NonSerialized]) to JSON and back; numbers, bools, strings, enums (as numbers), nested
+// classes and structs, arrays and List<T>. Properties, dictionaries, delegates and Object references are skipped.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        public static string ToJson(object obj)
+        {
+            return ToJson(obj, false);
+        }
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null)
+            {
+                return string.Empty;
+            }
+            var stream = new MemoryStream();
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
+            {
+                WriteValue(writer, obj.GetType(), obj);
+            }
+            return Encoding.UTF8.GetString(stream.ToArray());
+        }
+
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json))
+            {
+                return default;
+            }
+            var obj = Activator.CreateInstance(typeof(T), true);
+            FromJsonOverwrite(json, obj);
+            return (T)obj;
+        }
+
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            using (var document = JsonDocument.Parse(json))
+            {
+                ReadFields(document.RootElement, objectToOverwrite);
+            }
+        }
+
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            var fields = new List<FieldInfo>();
+            for (; type != null && type != typeof(object); type = type.BaseType)
+            {
+                fields.InsertRange(0, type.GetFields(BindingFlags.Instance | BindingFlags.Public |
+                                                     BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(field => !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) &&
+                                    (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) &&
+                                    IsSerializable(field.FieldType)));
+            }
+            return fields;
+        }
+
+        private static bool IsSerializable(Type type)
+        {
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
+            {
+                return true;
+            }
+            if (type.IsArray)
+            {
+                return type.GetArrayRank() == 1 && IsSerializable(type.GetElementType());
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return IsSerializable(type.GetGenericArguments()[0]);
+            }
+            return !type.IsAbstract && !type.IsInterface && !type.IsGenericType && !type.IsPointer &&
+                   !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type) &&
+                   type != typeof(decimal);
+        }
+
+        private static void WriteValue(Utf8JsonWriter writer, Type type, object value)
+        {
+            if (value == null)
+            {
+                if (type == typeof(string))
+                {
+                    writer.WriteStringValue(string.Empty);
+                }
+                else
+                {
+                    writer.WriteNullValue();
+                }
+            }
+            else if (type == typeof(string) || type == typeof(char))
+            {
+                writer.WriteStringValue(value.ToString());
+            }
+            else if (type == typeof(bool))
+            {
+                writer.WriteBooleanValue((bool)value);
+            }
+            else if (type == typeof(float))
+            {
+                writer.WriteNumberValue((float)value);
+            }
+            else if (type == typeof(double))
+            {
+                writer.WriteNumberValue((double)value);
+            }
+            else if (type == typeof(ulong))
+            {
+                writer.WriteNumberValue((ulong)value);
+            }
+            else if (type.IsPrimitive || type.IsEnum)
+            {
+                writer.WriteNumberValue(Convert.ToInt64(value));
+            }
+            else if (value is IList list)
+            {
+                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                writer.WriteStartArray();
+                foreach (var item in list)
+                {
+                    WriteValue(writer, elementType, item);
+                }
+                writer.WriteEndArray();
+            }
+            else
+            {
+                writer.WriteStartObject();
+                foreach (var field in SerializedFields(type))
+                {
+                    writer.WritePropertyName(field.Name);
+                    WriteValue(writer, field.FieldType, field.GetValue(value));
+                }
+                writer.WriteEndObject();
+            }
+        }
+
+        private static object ReadValue(JsonElement element, Type type)
+        {
+            if (element.ValueKind == JsonValueKind.Null)
+            {
+                return type.IsValueType ? Activator.CreateInstance(type) : null;
+            }
+            if (type == typeof(string))
+            {
+                return element.ValueKind == JsonValueKind.String ? element.GetString() : element.GetRawText();
+            }
+            if (type == typeof(char))
+            {
+                return element.GetString()[0];
+            }
+            if (type == typeof(bool))
+            {
+                return element.GetBoolean();
+            }
+            if (type == typeof(float) || type == typeof(double))
+            {
+                return Convert.ChangeType(element.GetDouble(), type);
+            }
+            if (type == typeof(ulong))
+            {
+                return element.GetUInt64();
+            }
+            if (type.IsEnum)
+            {
+                return Enum.ToObject(type, element.GetInt64());
+            }
+            if (type.IsPrimitive)
+            {
+                return Convert.ChangeType(element.GetInt64(), type);
+            }
+            if (type.IsArray || type.IsGenericType)
+            {
+                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var items = element.EnumerateArray().Select(item => ReadValue(item, elementType)).ToList();
+                var list = type.IsArray
+                    ? (IList)Array.CreateInstance(elementType, items.Count)
+                    : (IList)Activator.CreateInstance(type);
+                for (var i = 0; i < items.Count; i++)
+                {
+                    if (type.IsArray)
+                    {
+                        list[i] = items[i];
+                    }
+                    else
+                    {
+                        list.Add(items[i]);
+                    }
+                }
+                return list;
+            }
+            var obj = Activator.CreateInstance(type, true);
+            ReadFields(element, obj);
+            return obj;
+        }
+
+        private static void ReadFields(JsonElement element, object obj)
+        {
+            foreach (var field in SerializedFields(obj.GetType()))
+            {
+                if (element.TryGetProperty(field.Name, out var value))
+                {
+                    field.SetValue(obj, ReadValue(value, field.FieldType));
+                }
+            }
+        }
+    }
+}
