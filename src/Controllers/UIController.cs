@@ -66,9 +66,21 @@ namespace Controllers
 
         public void ChangeViewInstant(ContentType contentType)
         {
+            if (Views.Count == 0)
+                PopulateViews();
             CurrentView = contentType;
             SwitchViews(Views[contentType]);
             ViewChanged?.Invoke(CurrentView);
+        }
+
+        private void PopulateViews()
+        {
+            Views.Add(ContentType.MainMenu, MainMenuPanelView.gameObject);
+            Views.Add(ContentType.Challenges, ChallengesPopupView.gameObject);
+            Views.Add(ContentType.Customization, CustomizationPopupView.gameObject);
+            Views.Add(ContentType.ChallengeResult, ChallengesResultPopupView.gameObject);
+            Views.Add(ContentType.SkirmishResult, SkirmishResultPopupView.gameObject);
+            Views.Add(ContentType.WatchAd, WatchAdPopupView.gameObject);
         }
 
         public void ChangeView(ContentType contentType, Action intermissionCallback = null, Action finishCallback = null)
