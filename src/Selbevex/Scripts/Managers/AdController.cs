@@ -26,10 +26,6 @@ namespace Selbevex.Scripts.Managers
             IAPController.PurchaseItemSuccessful += OnPurchaseItemSuccessful;
             UIController.ViewChangeStarted += OnViewChangeStarted;
             UIController.ViewChanged += OnViewChanged;
-        }
-
-        private void Start()
-        {
             _panAd.EnableAds(HasAds, false, true, false);
         }
 
