@@ -76,7 +76,7 @@ namespace Selbevex.Scripts.Entities
         protected virtual void OnEliminated(bool isForce = false)
         {
             PoolManager.ReleaseObject(gameObject);
-            EnemyEliminated?.Invoke(this, false);
+            EnemyEliminated?.Invoke(this, isForce);
         }
 
         public void OnFuryModeEnter(FuryData furyData)

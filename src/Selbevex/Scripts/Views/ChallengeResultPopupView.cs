@@ -120,6 +120,7 @@ namespace Selbevex.Scripts.Views
             }
             _earnedCoinText.text = $"+{_earnedCoin}";
             _coinBalance = origCount + _earnedCoin;
+            _coinBalanceText.text = _coinBalance.ToString();
             PlayNextLevelAnimation();
             _scoreCountup = false;
             ScoreCountupFinished?.Invoke();

@@ -1,0 +1,140 @@
+using System;
+using System.Linq;
+using Selbevex.Scripts.Controllers;
+using Selbevex.Scripts.Entities;
+using UnityEngine;
+using UnityEngine.UI;
+using Views;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class ChallengeTests
+{
+    // The main menu's challenges view, then the challenge's button, as a player taps them.
+    private static Scene StartChallenge(GameMode mode, string dataPath = null)
+    {
+        var scene = TestGame.Start(dataPath);
+        Program.Click("ChallengesButton");
+        Program.Wait(1f);
+        Assert.True(Program.Click("Challenge:" + mode));
+        Program.Wait(1f);
+        return scene;
+    }
+
+    // Flies a square away from the rockets, then waits until the run ends.
+    private static void SteerAway(Scene scene)
+    {
+        foreach (var delta in new[] { new Vector2(300, 0), new Vector2(0, 300), new Vector2(-300, 0), new Vector2(0, -300) })
+        {
+            Program.Drag(delta);
+            Program.Wait(2f);
+        }
+
+        WaitForResult(scene, 10f);
+    }
+
+    private static void WaitForResult(Scene scene, float seconds, ContentType view = ContentType.ChallengeResult)
+    {
+        for (var time = 0f; time < seconds && scene.UIController.CurrentView != view; time += 0.25f)
+        {
+            Program.Wait(0.25f);
+        }
+
+        Program.Wait(2f);
+        Assert.Equal(view, scene.UIController.CurrentView);
+    }
+
+    // Runs frames while the action moves things (set positions) before each, until the run ends.
+    private static void PlayUntilOver(Action move, float seconds = 30f)
+    {
+        for (var frame = 0; frame < seconds * 60 && Game.Instance.Status == GameStatus.Playing; frame++)
+        {
+            move();
+            Program.Wait(1f / 60f);
+        }
+    }
+
+    private static Rocket LiveRocket()
+    {
+        return Object.FindObjectsOfType<Rocket>().FirstOrDefault(rocket => rocket.Collider.enabled);
+    }
+
+    [Fact]
+    public void TimeTrialSurvivedIsSuccessfulAddsTheRewardAndKeepsTheNextLevel()
+    {
+        var dataPath = TestGame.NewDataPath();
+        var scene = StartChallenge(GameMode.TimeTrial, dataPath);
+        Assert.Equal("10", TestGame.Text(scene, "TimerText"));
+
+        SteerAway(scene);
+
+        Assert.Equal("SUCCESSFUL", TestGame.Text(scene, "ChallengeResultText"));
+        Assert.Equal("+20", TestGame.Text(scene, "EarnedCoins"));
+        Assert.Equal("20", TestGame.Text(scene, "CoinBalance"));
+        Assert.Equal("2", TestGame.Text(scene, "NewLevel"));
+        Program.Click("ResultMainMenuButton");
+        Program.Wait(1f);
+        Assert.Equal(ContentType.MainMenu, scene.UIController.CurrentView);
+        Assert.Equal(GameMode.Endless, Game.Instance.Mode);
+        Assert.Equal("20", TestGame.Text(scene, "GoldText"));
+
+        TestGame.Start(dataPath);
+        Assert.Equal(2, Game.Instance.PlayerData.ChallengeLevels[GameMode.TimeTrial]);
+        Assert.Equal(20, (int) Game.Instance.PlayerData.Gold);
+    }
+
+    [Theory]
+    [InlineData(GameMode.Waves, "10/10")]
+    [InlineData(GameMode.Fury, "1/1")]
+    [InlineData(GameMode.Enemies, "1/1")]
+    public void ReachingTheTargetIsSuccessful(GameMode mode, string counter)
+    {
+        var scene = StartChallenge(mode);
+        var counterText = scene.Canvas.GetComponentsInChildren<Text>().Single(text => text.name == "Score");
+        var plane = scene.PlayerCarrier.transform;
+        if (mode == GameMode.Waves)
+        {
+            // The plane outruns the wave until every rocket has burnt out (and exploded).
+            PlayUntilOver(() => plane.position += (Vector3) scene.PlayerCarrier.Heading * 0.2f);
+        }
+        else
+        {
+            // A rocket kept beside the plane, in the fury circle, fills it; in Enemies the plane in fury rams the cannons.
+            PlayUntilOver(() =>
+            {
+                var cannon = Object.FindObjectsOfType<EnemyCannon>().FirstOrDefault();
+                if (scene.GameSceneController.FuryMode && cannon != null)
+                {
+                    plane.position = cannon.transform.position;
+                }
+                else if (!scene.GameSceneController.FuryMode && LiveRocket() is Rocket rocket)
+                {
+                    rocket.transform.position = plane.position + plane.right * 2.5f;
+                }
+            });
+        }
+
+        WaitForResult(scene, 5f);
+        Assert.Equal(counter, counterText.text);
+        Assert.Equal("SUCCESSFUL", TestGame.Text(scene, "ChallengeResultText"));
+        Assert.Equal(2, Game.Instance.PlayerData.ChallengeLevels[mode]);
+        Assert.Empty(Object.FindObjectsOfType<Enemy>());
+    }
+
+    [Fact]
+    public void AHitFailsAfterTheWatchAdCountdownWithNoReward()
+    {
+        var scene = StartChallenge(GameMode.Waves);
+        WaitForResult(scene, 20f, ContentType.WatchAd);
+        WaitForResult(scene, 10f);
+
+        Assert.Equal("FAILED", TestGame.Text(scene, "ChallengeResultText"));
+        Assert.Null(TestGame.Text(scene, "EarnedCoins"));
+        Assert.Equal(1, Game.Instance.PlayerData.ChallengeLevels[GameMode.Waves]);
+        Program.Click("ResultPlayButton");
+        Program.Wait(1f);
+        Assert.Equal(GameMode.Waves, Game.Instance.Mode);
+        Assert.Equal("0/10", TestGame.Text(scene, "Score"));
+        Assert.Equal(0, (int) Game.Instance.PlayerData.Gold);
+    }
+}
