@@ -1,6 +1,8 @@
 // The tests' shared start: a fresh engine, a player of their own (a new data folder unless one is given, so a restart
 // can be played), the seed of the run, and the example's scene, as the start builds it.
+using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,12 +17,23 @@ public static class TestGame
         string validationAddress = SceneBuilder.DefaultValidationAddress)
     {
         EngineLoop.Reset();
+        ClearStaticEvents();
         Application.SetPersistentDataPath(dataPath ?? NewDataPath());
         PlayerPrefs.Reload();
         UnityEngine.Random.InitState(seed);
         var scene = SceneBuilder.Build(contentUrl, validationAddress);
         Program.Wait(0.1f);
         return scene;
+    }
+
+    // The scene of a former test may have left its handlers on the game's static events (a run not ended):
+    // a fresh scene starts with none, as a fresh process would.
+    private static void ClearStaticEvents()
+    {
+        foreach (var type in typeof(Selbevex.Scripts.Controllers.Game).Assembly.GetTypes())
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, null);
     }
 
     // The text of the active Text so named under the canvas.
