@@ -309,8 +309,6 @@ namespace Dranolio.PanDownloadManager
 
                 var www = new WWW(CurrentDownloadRequest.Uri.OriginalString);
 
-                yield return www;
-
                 _downloadStartedOn = DateTime.Now;
 
                 while (!www.isDone)
