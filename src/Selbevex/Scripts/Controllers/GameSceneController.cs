@@ -340,7 +340,7 @@ namespace Selbevex.Scripts.Controllers
         {
             if (_playerCarrier != null && _playerCarrier.Avatar != null && Game.Instance.Status != GameStatus.Intro)
             {
-                if (contentType != ContentType.Game)
+                if (contentType != ContentType.None)
                 {
                     _playerCarrier.Avatar.ToggleTrail(false);
                     return;

@@ -65,6 +65,7 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
             {
                 return;
             }
+            enabled = on;
             if (_pulseAnimation != null)
             {
                 _abortPulse = true;
