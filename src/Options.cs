@@ -54,7 +54,10 @@ public class Options : MonoBehaviour
     public void OnVibrationButtonClicked(bool toggle)
     {
         if (!_isOptionsOn)
+        {
+            _vibrationToggle.isOn = _vibToggle;
             return;
+        }
 
         _vibToggle = !_vibToggle;
         Game.Instance.VibrationController.IsVibrationEnabled = _vibToggle;

@@ -1,6 +1,6 @@
 // Stands in for UnityEngine's asset types Texture, Texture2D (TextureFormat), Sprite, AudioClip and AssetBundle.
-// No pixels are kept: LoadImage reads a PNG's size from its IHDR chunk, EncodeToPNG writes a blank (transparent)
-// PNG of the texture's size.
+// No pixels are kept: LoadImage reads a PNG's size from its IHDR chunk (unreadable data leaves Unity's 8x8
+// placeholder), EncodeToPNG writes a blank (transparent) PNG of the texture's size.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -45,6 +45,7 @@ namespace UnityEngine
             if (data == null || data.Length < 24 || !data.AsSpan(0, 8).SequenceEqual(PngSignature) ||
                 Encoding.ASCII.GetString(data, 12, 4) != "IHDR")
             {
+                width = height = 8;
                 return false;
             }
             width = ReadBigEndian(data, 16);
