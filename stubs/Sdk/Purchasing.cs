@@ -69,16 +69,8 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public string localizedPriceString { get; } = string.Empty;
-        public string localizedTitle { get; }
-        public string localizedDescription { get; } = string.Empty;
         public string isoCurrencyCode { get; } = string.Empty;
         public decimal localizedPrice { get; }
-
-        public ProductMetadata(string title)
-        {
-            localizedTitle = title;
-        }
     }
 
     public class Product
@@ -93,7 +85,7 @@ namespace UnityEngine.Purchasing
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            metadata = new ProductMetadata(definition.id);
+            metadata = new ProductMetadata();
         }
     }
 

@@ -24,11 +24,7 @@ namespace UnityEngine
 
         public static float time { get; internal set; }
 
-        public static float unscaledTime { get; internal set; }
-
         public static float realtimeSinceStartup { get; internal set; }
-
-        public static float fixedTime { get; internal set; }
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
@@ -51,7 +47,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = deltaTime;
             Time.DeltaTimeValue = deltaTime * Time.timeScale;
             Time.time += Time.DeltaTimeValue;
-            Time.unscaledTime += deltaTime;
             Time.realtimeSinceStartup += deltaTime;
 
             SendToAll(null);
@@ -59,7 +54,6 @@ namespace UnityEngine
             while (_fixedAccumulator >= Time.fixedDeltaTime - 1e-5f)
             {
                 _fixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Time.InFixedStep = true;
                 SendToAll("FixedUpdate");
                 Physics2D.Simulate();
@@ -103,7 +97,7 @@ namespace UnityEngine
             _fixedAccumulator = 0f;
             Time.frameCount = 0;
             Time.DeltaTimeValue = Time.unscaledDeltaTime = 0f;
-            Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.fixedTime = 0f;
+            Time.time = Time.realtimeSinceStartup = 0f;
             Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
         }

@@ -119,17 +119,6 @@ namespace UnityEngine
                 EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj)
-                EngineLoop.DestroyNow(obj);
-        }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-            // There is a single scene that is never unloaded.
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             T[] found = FindObjectsOfType<T>();

@@ -80,11 +80,6 @@ namespace UnityEngine
             Ignored[layer2, layer1] = ignore;
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-        {
-            return Ignored[layer1, layer2];
-        }
-
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {
             var found = new List<Collider2D>();

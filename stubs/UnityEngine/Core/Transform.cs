@@ -50,12 +50,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return LocalRotationValue.eulerAngles; }
-            set { LocalRotationValue = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return ParentRef == null ? LocalScaleValue : Vector3.Scale(ParentRef.lossyScale, LocalScaleValue); }
@@ -159,35 +153,6 @@ namespace UnityEngine
             }
 
             return current;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return ParentRef == null ? 0 : ParentRef.Children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (ParentRef == null)
-                return;
-            ParentRef.Children.Remove(this);
-            ParentRef.Children.Insert(Mathf.Clamp(index, 0, ParentRef.Children.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in Children.ToArray())
-                child.SetParent(null, true);
         }
 
         public IEnumerator GetEnumerator()

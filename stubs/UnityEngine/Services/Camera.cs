@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Camera: no rendering, only the projection math between world, viewport and
+// Stands in for UnityEngine.Camera: no rendering, only the projection math from world to viewport and
 // screen points (orthographic, or perspective by fieldOfView), with the screen size taken from Screen.
 // Camera.main is the first enabled camera on an active object tagged "MainCamera".
 namespace UnityEngine
@@ -28,8 +28,6 @@ namespace UnityEngine
 
         public Color backgroundColor { get; set; } = Color.black;
 
-        public int cullingMask { get; set; } = -1;
-
         public int pixelWidth => Screen.width;
 
         public int pixelHeight => Screen.height;
@@ -43,22 +41,10 @@ namespace UnityEngine
             return new Vector3(0.5f + local.x / (2f * halfHeight * aspect), 0.5f + local.y / (2f * halfHeight), local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            var halfHeight = HalfHeightAt(position.z);
-            var local = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var viewport = WorldToViewportPoint(position);
             return new Vector3(viewport.x * pixelWidth, viewport.y * pixelHeight, viewport.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
         }
 
         private float HalfHeightAt(float depth)

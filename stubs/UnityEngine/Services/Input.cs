@@ -37,18 +37,11 @@ namespace UnityEngine
 
         public static int touchCount => _touches.Count;
 
-        public static Touch[] touches => _touches.ToArray();
-
         public static Vector3 mousePosition { get; private set; }
 
         public static Touch GetTouch(int index)
         {
             return _touches[index];
-        }
-
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && _mousePressed;
         }
 
         public static bool GetMouseButtonDown(int button)

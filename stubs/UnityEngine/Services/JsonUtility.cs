@@ -1,38 +1,17 @@
-// Stands in for UnityEngine.JsonUtility: maps the fields Unity serializes (public or [SerializeField], not
-// static, readonly or [NonSerialized]) to JSON and back; numbers, bools, strings, enums (as numbers), nested
+// Stands in for UnityEngine.JsonUtility: reads JSON into the fields Unity serializes (public or [SerializeField],
+// not static, readonly or [NonSerialized]); numbers, bools, strings, enums (as numbers), nested
 // classes and structs, arrays and List<T>. Properties, dictionaries, delegates and Object references are skipped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static string ToJson(object obj)
-        {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null)
-            {
-                return string.Empty;
-            }
-            var stream = new MemoryStream();
-            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
-            {
-                WriteValue(writer, obj.GetType(), obj);
-            }
-            return Encoding.UTF8.GetString(stream.ToArray());
-        }
-
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json))
@@ -40,16 +19,11 @@ namespace UnityEngine
                 return default;
             }
             var obj = Activator.CreateInstance(typeof(T), true);
-            FromJsonOverwrite(json, obj);
-            return (T)obj;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
             using (var document = JsonDocument.Parse(json))
             {
-                ReadFields(document.RootElement, objectToOverwrite);
+                ReadFields(document.RootElement, obj);
             }
+            return (T)obj;
         }
 
         private static IEnumerable<FieldInfo> SerializedFields(Type type)
@@ -83,65 +57,6 @@ namespace UnityEngine
             return !type.IsAbstract && !type.IsInterface && !type.IsGenericType && !type.IsPointer &&
                    !typeof(Delegate).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type) &&
                    type != typeof(decimal);
-        }
-
-        private static void WriteValue(Utf8JsonWriter writer, Type type, object value)
-        {
-            if (value == null)
-            {
-                if (type == typeof(string))
-                {
-                    writer.WriteStringValue(string.Empty);
-                }
-                else
-                {
-                    writer.WriteNullValue();
-                }
-            }
-            else if (type == typeof(string) || type == typeof(char))
-            {
-                writer.WriteStringValue(value.ToString());
-            }
-            else if (type == typeof(bool))
-            {
-                writer.WriteBooleanValue((bool)value);
-            }
-            else if (type == typeof(float))
-            {
-                writer.WriteNumberValue((float)value);
-            }
-            else if (type == typeof(double))
-            {
-                writer.WriteNumberValue((double)value);
-            }
-            else if (type == typeof(ulong))
-            {
-                writer.WriteNumberValue((ulong)value);
-            }
-            else if (type.IsPrimitive || type.IsEnum)
-            {
-                writer.WriteNumberValue(Convert.ToInt64(value));
-            }
-            else if (value is IList list)
-            {
-                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                writer.WriteStartArray();
-                foreach (var item in list)
-                {
-                    WriteValue(writer, elementType, item);
-                }
-                writer.WriteEndArray();
-            }
-            else
-            {
-                writer.WriteStartObject();
-                foreach (var field in SerializedFields(type))
-                {
-                    writer.WritePropertyName(field.Name);
-                    WriteValue(writer, field.FieldType, field.GetValue(value));
-                }
-                writer.WriteEndObject();
-            }
         }
 
         private static object ReadValue(JsonElement element, Type type)

@@ -9,8 +9,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-
-        public int sortingOrder { get; set; }
     }
 
     public class SpriteRenderer : Renderer
@@ -18,8 +16,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
 
         public Color color { get; set; } = Color.white;
-
-        public bool flipX { get; set; }
     }
 
     public class TrailRenderer : Renderer
@@ -33,8 +29,6 @@ namespace UnityEngine
         public float minVertexDistance { get; set; } = 0.1f;
 
         public bool emitting { get; set; } = true;
-
-        public float widthMultiplier { get; set; } = 1f;
 
         public Color startColor { get; set; } = Color.white;
 

@@ -38,8 +38,6 @@ namespace UnityEngine.Networking
 
         public bool isNetworkError => isDone && _transfer.Error != null && _transfer.StatusCode == 0;
 
-        public bool isHttpError => responseCode >= 400;
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var request = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));

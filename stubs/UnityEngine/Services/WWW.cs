@@ -124,8 +124,6 @@ namespace UnityEngine
 
         public float progress => _transfer.Progress;
 
-        public int bytesDownloaded => (int)_transfer.BytesDownloaded;
-
         public string error => isDone ? _transfer.Error : null;
 
         public byte[] bytes => isDone ? _transfer.Data : new byte[0];

@@ -16,11 +16,6 @@ namespace UnityEngine.Events
         // The component the event belongs to. The engine copies built-in components shallowly, so a clone
         // first shares its original's event; the component then makes its own copy (see Selectable.OwnEvent).
         internal object Owner;
-
-        public void RemoveAllListeners()
-        {
-            Listeners.Clear();
-        }
     }
 
     [Serializable]
