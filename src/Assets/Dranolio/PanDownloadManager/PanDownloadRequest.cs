@@ -11,18 +11,15 @@ namespace Assets.Dranolio.PanDownloadManager
     {
         public Uri Uri;
         public FileTypes FileType;
-        public int FileSize;
+        public int FileSize = -1;
         public int Version;
         public float CurrentProgress;
         public bool IsSilenced;
 
-        public PanDownloadRequest(string uri, FileTypes fileType, int fileSize = -1, int version = 0, bool isSilenced = false)
+        public PanDownloadRequest(string uri, FileTypes fileType)
         {
             Uri = new Uri(uri);
             FileType = fileType;
-            FileSize = fileSize;
-            Version = version;
-            IsSilenced = isSilenced;
         }
 
         public override string ToString()

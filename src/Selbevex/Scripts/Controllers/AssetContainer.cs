@@ -46,11 +46,6 @@ namespace Selbevex.Scripts.Controllers
 
         private void Start()
         {
-            if (_downloadManager == null)
-            {
-                _downloadManager = gameObject.AddComponent<PanDownloadManager>();
-            }
-
             StartCoroutine(DownloadOnlineShips());
         }
 

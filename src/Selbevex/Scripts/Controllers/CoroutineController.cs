@@ -5,34 +5,9 @@ using UnityEngine;
 
 namespace Selbevex.Scripts.Controllers
 {
-    public class CoroutineController : MonoBehaviour
+    public class CoroutineController : Singleton<CoroutineController>
     {
-        private static CoroutineController _instance;
-
         private readonly Dictionary<string, Coroutine> _timers = new Dictionary<string, Coroutine>();
-
-        public static CoroutineController Instance
-        {
-            get
-            {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<CoroutineController>();
-                }
-
-                if (_instance == null)
-                {
-                    _instance = new GameObject(nameof(CoroutineController)).AddComponent<CoroutineController>();
-                }
-
-                return _instance;
-            }
-        }
-
-        private void Awake()
-        {
-            _instance = this;
-        }
 
         public Coroutine StartChildCoroutine(IEnumerator routine)
         {

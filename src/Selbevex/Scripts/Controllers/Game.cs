@@ -141,7 +141,7 @@ namespace Selbevex.Scripts.Controllers
             {
                 if (!watched)
                 {
-                    FinishRun();
+                    ChallengeController.Fail();
                     return;
                 }
 
@@ -159,13 +159,8 @@ namespace Selbevex.Scripts.Controllers
         {
             if (Status == GameStatus.Paused)
             {
-                FinishRun();
+                ChallengeController.Fail();
             }
-        }
-
-        private void FinishRun()
-        {
-            ChallengeController.Fail();
         }
 
         private void OnChallengeOver(bool success)
