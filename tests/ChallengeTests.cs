@@ -97,17 +97,29 @@ public class ChallengeTests
             // The plane outruns the wave until every rocket has burnt out (and exploded).
             PlayUntilOver(() => plane.position += (Vector3) scene.PlayerCarrier.Heading * 0.2f);
         }
-        else
+        else if (mode == GameMode.Enemies)
         {
-            // A rocket kept beside the plane, in the fury circle, fills it; in Enemies the plane in fury rams the cannons.
+            // The plane circles the enemy in its cannons' range; each rocket they fire flies into the enemy's body,
+            // explodes there and takes one of the cannons.
             PlayUntilOver(() =>
             {
-                var cannon = Object.FindObjectsOfType<EnemyCannon>().FirstOrDefault();
-                if (scene.GameSceneController.FuryMode && cannon != null)
+                var enemy = Object.FindObjectOfType<Enemy>();
+                if (enemy != null)
                 {
-                    plane.position = cannon.transform.position;
+                    plane.position = enemy.transform.position + new Vector3(Mathf.Cos(Time.time), Mathf.Sin(Time.time)) * 8f;
+                    if (LiveRocket() is Rocket rocket)
+                    {
+                        rocket.transform.position = enemy.transform.position;
+                    }
                 }
-                else if (!scene.GameSceneController.FuryMode && LiveRocket() is Rocket rocket)
+            });
+        }
+        else
+        {
+            // A rocket kept beside the plane, in the fury circle, fills it.
+            PlayUntilOver(() =>
+            {
+                if (!scene.GameSceneController.FuryMode && LiveRocket() is Rocket rocket)
                 {
                     rocket.transform.position = plane.position + plane.right * 2.5f;
                 }
@@ -119,6 +131,25 @@ public class ChallengeTests
         Assert.Equal("SUCCESSFUL", TestGame.Text(scene, "ChallengeResultText"));
         Assert.Equal(2, Game.Instance.PlayerData.ChallengeLevels[mode]);
         Assert.Empty(Object.FindObjectsOfType<Enemy>());
+    }
+
+    [Fact]
+    public void TheEnemysBodyHitsThePlaneButNotItsFuryCircle()
+    {
+        var scene = StartChallenge(GameMode.Enemies);
+        Program.Wait(1.5f); // the plane's avatar is back on it
+        var enemy = Object.FindObjectOfType<Enemy>();
+        var plane = scene.PlayerCarrier.transform;
+        // 4 units off, the fury circle overlaps the body and the plane does not: no cannon is taken.
+        plane.position = enemy.transform.position + new Vector3(-4f, 0f, 0f);
+        Program.Wait(0.1f);
+        Assert.Equal(4, enemy.Lives);
+        Assert.Equal(ContentType.None, scene.UIController.CurrentView);
+
+        plane.position = enemy.transform.position + new Vector3(-1f, 0f, 0f);
+        Program.Wait(0.1f);
+        Assert.Equal(3, enemy.Lives);
+        WaitForResult(scene, 1f, ContentType.WatchAd);
     }
 
     [Fact]

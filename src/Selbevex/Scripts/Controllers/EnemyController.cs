@@ -42,7 +42,7 @@ namespace Selbevex.Scripts.Controllers
 
             for (int i = 0; i < count; i++)
             {
-                float angle = (90f + 360f * i / count) * Mathf.Deg2Rad;
+                float angle = 360f * i / count * Mathf.Deg2Rad;
                 Vector3 position = center + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle)) * _spawnDistance;
                 var enemy = PoolManager.SpawnObject(_enemyPrefabs[i % _enemyPrefabs.Count], position, Quaternion.identity)
                     .GetComponent<Enemy>();
