@@ -46,6 +46,19 @@ public class StoreTests
         Assert.Equal(0, player.Gold);
     }
 
+    [Fact]
+    public void PendingDotsRestOnceTheResultIsShown()
+    {
+        var scene = Start(null);
+        var dot = (UnityEngine.RectTransform) scene.UIController.PurchaseResultPopup.transform.Find("Pending/Dot0");
+        Program.Click("VipButton");
+        Program.Click("MonthlyButton");
+        Program.Wait(5f);
+        var y = dot.anchoredPosition.y;
+        Program.Wait(3f);
+        Assert.Equal(y, dot.anchoredPosition.y);
+    }
+
     [Theory]
     [InlineData(200)]
     [InlineData(403)]

@@ -30,6 +30,14 @@ namespace Selbevex.Scripts.Views
             _bounceCoroutine = CoroutineController.Instance.StartChildCoroutine(StartBouncing());
         }
 
+        private void OnDisable()
+        {
+            CoroutineController.Instance.StopChildCoroutine(_bounceCoroutine);
+
+            if (_ltDescr != null)
+                LeanTween.cancel(_ltDescr._optional.ltRect, _ltDescr.uniqueId);
+        }
+
         public void HideView()
         {
             if (!gameObject.activeInHierarchy)
@@ -59,7 +67,7 @@ namespace Selbevex.Scripts.Views
                         .setEase(_bouncingLeanTweenType)
                         .setOnComplete(() =>
                         {
-                            LeanTween.moveY(element, _anchoredPositionY, _downTime)
+                            _ltDescr = LeanTween.moveY(element, _anchoredPositionY, _downTime)
                                 .setEase(_fallingLeanTweenType)
                                 .setOnComplete(() =>
                                 {
