@@ -270,7 +270,7 @@ namespace Selbevex.Scripts.Views
                 targetPositions.Add(item, target);
 
                 Vector2 initialPosition = target;
-                initialPosition.y -= contentOffset;
+                initialPosition.y -= footerOffset;
                 initialPositions.Add(item, initialPosition);
                 item.anchoredPosition = initialPosition;
             }

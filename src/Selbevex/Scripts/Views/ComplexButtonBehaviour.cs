@@ -123,14 +123,14 @@ namespace Selbevex.Scripts.Views
 				}
 				
 				Color color = component.color;
-				Color multiplied = new Color(color.r * _multiplier, color.g * _multiplier, color.b * _multiplier); 
+				Color multiplied = new Color(color.r * _multiplier, color.g * _multiplier, color.b * _multiplier, color.a); 
 				component.color = multiplied;
 			}
 		}
 
 		protected void BrightenColors()
 		{
-			_multiplier = 1.33f;
+			_multiplier = 1f / 0.75f;
 
 			if (_buttonComponents == null)
 			{
@@ -145,7 +145,7 @@ namespace Selbevex.Scripts.Views
 				}
 				
 				Color color = component.color;
-				Color multiplied = new Color(color.r * _multiplier, color.g * _multiplier, color.b * _multiplier); 
+				Color multiplied = new Color(color.r * _multiplier, color.g * _multiplier, color.b * _multiplier, color.a); 
 				component.color = multiplied;
 			}
 		}

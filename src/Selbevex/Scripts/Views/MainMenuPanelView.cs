@@ -140,6 +140,9 @@ namespace Selbevex.Scripts.Views
                 timer += Time.deltaTime;
             }
 
+            titleColor.a = 1f;
+            titleRenderer.color = titleColor;
+
             foreach (var item in initialPositions.Keys)
             {
                 item.anchoredPosition = targetPositions[item];

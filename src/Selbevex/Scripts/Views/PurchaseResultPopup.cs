@@ -99,7 +99,7 @@ namespace Selbevex.Scripts.Views
             _text1AnchoredPosition = _resultText1.rectTransform.anchoredPosition;
             _text2AnchoredPosition = _resultText2.rectTransform.anchoredPosition;
 
-            _upperTextTween = LeanTween.moveLocalX(_resultText1.gameObject, _resultText1.rectTransform.position.x - 450, .5f).setEaseInOutCirc().setOnComplete(() =>
+            _upperTextTween = LeanTween.moveLocalX(_resultText1.gameObject, _resultText1.rectTransform.localPosition.x - 450, .5f).setEaseInOutCirc().setOnComplete(() =>
             {
                 _resultText1.text = text1;
                 _upperTextTween = LeanTween.moveLocalX(_resultText1.gameObject, _text1AnchoredPosition.x, .5f).setEaseInCirc().setOnComplete(() =>
@@ -108,7 +108,7 @@ namespace Selbevex.Scripts.Views
                 });
             });
 
-            _lowerTextTween = LeanTween.moveLocalX(_resultText2.gameObject, _resultText2.rectTransform.position.x + 450, .5f).setEaseInOutCirc().setOnComplete(() =>
+            _lowerTextTween = LeanTween.moveLocalX(_resultText2.gameObject, _resultText2.rectTransform.localPosition.x + 450, .5f).setEaseInOutCirc().setOnComplete(() =>
             {
                 _resultText2.text = text2;
                 _lowerTextTween = LeanTween.moveLocalX(_resultText2.gameObject, _text2AnchoredPosition.x, .5f).setEaseInCirc().setOnComplete(() =>

@@ -206,6 +206,7 @@ namespace Selbevex.Scripts.Views
 			while (true)
 			{
 				int i = 0;
+				_tweenInfos.Clear();
 				foreach (ImageTextWrapper wrapper in _imageTextPairs)
 				{
 					var targetX = wrapper.Image.rectTransform.anchoredPosition.x - _slideDistance;

@@ -94,7 +94,7 @@ namespace Selbevex.Scripts.Views
                 {
                     _countdownImage.fillAmount -= 0.0263f;
                     pieCounter = duration / 38f;
-                    _glowImagePivotTransform.rotation = Quaternion.Euler(_glowImagePivotTransform.rotation.x, _glowImagePivotTransform.rotation.y, 360 * _countdownImage.fillAmount);
+                    _glowImagePivotTransform.rotation = Quaternion.Euler(_glowImagePivotTransform.rotation.eulerAngles.x, _glowImagePivotTransform.rotation.eulerAngles.y, 360 * _countdownImage.fillAmount);
                 }
 
                 yield return new WaitForEndOfFrame();
