@@ -118,6 +118,35 @@ public class OnlineTests
     }
 
     [Fact]
+    public void DownloadThatStallsAfterSeveralGoodWindowsTimesOut()
+    {
+        using var release = new ManualResetEventSlim();
+        using var server = new Server(context => Send(context, 6, release, 100));
+        var late = new PanDownloadRequest(server.Address + "late", FileTypes.Text);
+
+        var (files, lost) = Download(0, 0.3f, late);
+        release.Set();
+
+        Assert.Equal((0, 1), (files.Count, lost));
+    }
+
+    [Fact]
+    public void ADownloadThatTimedOutOnceSucceedsOnItsRetry()
+    {
+        using var release = new ManualResetEventSlim();
+        var tries = 0;
+        // The first try sends half at once and stalls; the retry sends all, a tenth every 0.1 s.
+        using var server = new Server(context =>
+            Send(context, Interlocked.Increment(ref tries) == 1 ? 5 : 10, release, tries == 1 ? 0 : 100));
+        var file = new PanDownloadRequest(server.Address + "file", FileTypes.Text);
+
+        var (files, lost) = Download(1, 0.3f, file);
+        release.Set();
+
+        Assert.Equal((1000, 0), (((PanDownloadedText) files[file]).Text.Length, lost));
+    }
+
+    [Fact]
     public void OnlineShipsArriveFromTheContentServerAndTheAvailableOneIsBoughtInTheShop()
     {
         using var server = new Server(ServeContent);
@@ -225,6 +254,22 @@ public class OnlineTests
             : context.Request.Url.Query == "?charset" ? "application/json; charset=utf-8" : "application/json";
         context.Response.ContentLength64 = body.Length;
         context.Response.OutputStream.Write(body, 0, body.Length);
+        context.Response.Close();
+    }
+
+    // Sends JSON of 1000 bytes, 100 bytes every `pause` ms; after `chunks` of them (under 10) it stalls until released.
+    private static void Send(HttpListenerContext context, int chunks, ManualResetEventSlim release, int pause)
+    {
+        context.Response.ContentType = "application/json";
+        context.Response.ContentLength64 = 1000;
+        for (var i = 0; i < chunks; i++)
+        {
+            context.Response.OutputStream.Write(new byte[100], 0, 100);
+            context.Response.OutputStream.Flush();
+            Thread.Sleep(pause);
+        }
+        if (chunks < 10)
+            release.Wait(20000);
         context.Response.Close();
     }
 

@@ -53,7 +53,7 @@ namespace Dranolio.PanDownloadManager
         public float CurrentProgress;
         /// <summary>
         /// Length of each stall-check window. A download times out only when its progress has grown
-        /// by less than 0.02 since the baseline recorded at the end of an earlier window.
+        /// by less than 0.02 since the baseline recorded at the end of the previous window.
         /// </summary>
         public float TimeoutDuration; // in secs
         /// <summary>
@@ -66,8 +66,8 @@ namespace Dranolio.PanDownloadManager
         private float _lastProgress;
         private bool _isTimeOut;
         /// <summary>
-        /// When true, the next pass keeps the current request, try count and progress baseline
-        /// instead of taking a fresh queue head.
+        /// When true, the next pass keeps the current request and try count instead of taking a
+        /// fresh queue head.
         /// </summary>
         private bool _willRetry;
         private int _tryCount;
@@ -293,7 +293,7 @@ namespace Dranolio.PanDownloadManager
 
             if (_downloadQueue.Count > 0)
             {
-                // A retry reuses the request, try count and baseline left by the failed pass.
+                // A retry reuses the request and try count left by the failed pass.
                 if (!_willRetry)     // if not retrying
                 {
                     CurrentDownloadRequest = null;
@@ -310,6 +310,9 @@ namespace Dranolio.PanDownloadManager
                 var www = new WWW(CurrentDownloadRequest.Uri.OriginalString);
 
                 _downloadStartedOn = DateTime.Now;
+                // Each try is a new download, so it starts without a timeout or a baseline.
+                _isTimeOut = false;
+                _lastProgress = 0;
 
                 while (!www.isDone)
                 {
@@ -324,10 +327,10 @@ namespace Dranolio.PanDownloadManager
                     }
 
                     // When a window closes, a baseline is recorded if none has yet reached 0.001;
-                    // once a baseline exists it is never moved, and later windows compare against
-                    // it. For example, with a 10-second window, progress 0.30 becomes the
-                    // baseline; 0.31 ten seconds later is a gain of 0.01, under 0.02, so the
-                    // download times out.
+                    // once a baseline exists, each window compares against it and then moves it
+                    // to the current progress. For example, with a 10-second window, progress
+                    // 0.30 becomes the baseline; 0.31 ten seconds later is a gain of 0.01, under
+                    // 0.02, so the download times out.
                     if (timePassed.TotalSeconds > TimeoutDuration)
                     {
                         if (_lastProgress < 0.001)
@@ -344,6 +347,7 @@ namespace Dranolio.PanDownloadManager
                                 break;
                             }
                             Log.Debug($"Check for timeout ->  + Current: {CurrentProgress} --- Last: {_lastProgress} --- Diff: {progressDiff}", string.Empty);
+                            _lastProgress = CurrentProgress;
                         }
 
                         _downloadStartedOn = DateTime.Now;
@@ -389,6 +393,7 @@ namespace Dranolio.PanDownloadManager
                         // lock before any waiting pass resumes on the next frame.
                         StartCoroutine("DownloadAndCache");
                     }
+                    www.Dispose();
                     yield break;
                 }
                 
