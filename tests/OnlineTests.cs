@@ -66,6 +66,37 @@ public class OnlineTests
     }
 
     [Fact]
+    public void ANewBannerIsStartedAtItsFirstShow()
+    {
+        var events = new List<string>();
+        var ad = NewPanAd(events);
+        ad.EnableAds(true, false, false, false);
+        EngineLoop.Run(10.1f);
+        ad.ToggleBannerVisibility(true);
+        ad.DisableAds();
+        ad.EnableAds(true, false, false, false);
+        EngineLoop.Run(10.1f);
+        Take(events);
+
+        ad.ToggleBannerVisibility(true);
+        Assert.Equal(new[] { "started Banner" }, Take(events));
+    }
+
+    [Fact]
+    public void RemovingTheBannerLeavesTheFormatsThatEnableAdsTurnedOffOff()
+    {
+        var events = new List<string>();
+        var ad = NewPanAd(events);
+        ad.EnableAds(true, false, true, false);
+        ad.RemoveAds(true, false, false, false);
+        ad.StartInterstitialAd();
+        ad.StartOfferWall();
+        EngineLoop.Run(10.1f);
+
+        Assert.Equal(new[] { "RewardedVideo Fill" }, Take(events));
+    }
+
+    [Fact]
     public void DownloadManagerReturnsTheJsonAndThePngAndLeavesOutFailedFiles()
     {
         using var server = new Server(ServeContent);

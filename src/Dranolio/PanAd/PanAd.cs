@@ -62,7 +62,7 @@ namespace Dranolio.PanAd
         private string _securityTokenIos;
 
         /// <summary>
-        /// Per-format enabled flags, set by EnableAds and reassigned by RemoveAds; every Cache and
+        /// Per-format enabled flags, set by EnableAds and cleared by RemoveAds; every Cache and
         /// Start method returns early when its flag is false.
         /// </summary>
         private bool _banner;
@@ -93,7 +93,8 @@ namespace Dranolio.PanAd
         /// </summary>
         private BannerAd _bannerAd;
         /// <summary>
-        /// Set after the first Start on the banner; later shows call Show instead of Start.
+        /// Set after the first Start on the held banner; later shows call Show instead of Start. A
+        /// new banner clears it, so its first show starts it.
         /// </summary>
         private bool _bannerAdStartCalled;
         
@@ -141,17 +142,16 @@ namespace Dranolio.PanAd
         }
 
         /// <summary>
-        /// The flags are assigned rather than only cleared: each true argument disables its format
-        /// and drops its stored ad, while each false argument sets its format enabled. For example,
-        /// RemoveAds(true, false, false, false) disables banners and leaves the other three
-        /// enabled, even if EnableAds had disabled them.
+        /// Each true argument disables its format and drops its stored ad, while each false
+        /// argument leaves its format as it was. For example, RemoveAds(true, false, false, false)
+        /// disables banners and leaves the other three enabled or disabled as EnableAds set them.
         /// </summary>
         public void RemoveAds(bool banner, bool interstitial, bool rewardedVideo, bool offerWall)
         {
-            _banner = !banner;
-            _interstitial = !interstitial;
-            _rewardedVideo = !rewardedVideo;
-            _offerWall = !offerWall;
+            _banner = _banner && !banner;
+            _interstitial = _interstitial && !interstitial;
+            _rewardedVideo = _rewardedVideo && !rewardedVideo;
+            _offerWall = _offerWall && !offerWall;
 
             if (banner)
             {
@@ -512,6 +512,7 @@ namespace Dranolio.PanAd
                     break;
                 case AdFormat.BANNER:
                     _bannerAd = ad as BannerAd;
+                    _bannerAdStartCalled = false;
                     adType = AdType.Banner;
                     _bannerCachingInProgress = false;
                     break;
