@@ -117,6 +117,19 @@ public class OnlineTests
     }
 
     [Fact]
+    public void TotalProgressIsOneWhenEveryFileOfTheBatchIsDownloaded()
+    {
+        using var server = new Server(ServeContent);
+        var requests = new[] { "assetinfo.json", "nova.png", "comet.png" }.Select(name =>
+            new PanDownloadRequest(server.Address + name, FileTypes.Text)
+                { FileSize = File.ReadAllBytes(ContentFile(name)).Length }).ToArray();
+
+        Download(0, 5f, requests);
+
+        Assert.Equal(1f, UnityEngine.Object.FindObjectOfType<PanDownloadManager>().GetTotalDownloadProgress());
+    }
+
+    [Fact]
     public void DownloadTimesOutOnlyWhenAWindowPassesWithoutProgress()
     {
         using var release = new ManualResetEventSlim();

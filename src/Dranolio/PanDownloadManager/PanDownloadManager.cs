@@ -125,8 +125,8 @@ namespace Dranolio.PanDownloadManager
 
         /// <summary>
         /// Adds the full size of every collected result plus the in-progress share of the current
-        /// request. For example, one finished file of size 300 and a current file of size 700 at
-        /// progress 0.5 give 300 + 350 = 650.
+        /// request while it is still queued. For example, one finished file of size 300 and a
+        /// current file of size 700 at progress 0.5 give 300 + 350 = 650.
         /// </summary>
         public int GetDownloadedFileSize()
         {
@@ -143,22 +143,27 @@ namespace Dranolio.PanDownloadManager
                 downloadedSize += downloadedFile.Key.FileSize;
             }
 
-            if (CurrentDownloadRequest != null)
+            if (CurrentDownloadRequest != null && _downloadQueue.Contains(CurrentDownloadRequest))
                 downloadedSize += Mathf.RoundToInt((CurrentDownloadRequest.FileSize) * CurrentProgress);
                     
             return downloadedSize;
         }
 
         /// <summary>
-        /// Divides the collected size by the queued size; for example, 650 over 1000 gives 0.65. It
-        /// returns -1 when the total is unknown or zero.
+        /// Divides the collected size by the queued size plus the collected results' sizes; for
+        /// example, 650 over 700 + 300 gives 0.65. It returns -1 when either size is unknown or the
+        /// total is zero.
         /// </summary>
         public float GetTotalDownloadProgress()
         {
             var totalSize = GetTotalDownloadSize();
             var downloadedFileSize = GetDownloadedFileSize();
+            // Collected files have left the queue, so their sizes are added back to the total.
+            if (totalSize != -1)
+                foreach (var downloadedFile in _downloadedFiles)
+                    totalSize += downloadedFile.Key.FileSize;
 
-            if (totalSize > 0f && downloadedFileSize >= -1f)
+            if (totalSize > 0f && downloadedFileSize > -1f)
                 return (float)downloadedFileSize / totalSize;
             
             return -1f;
