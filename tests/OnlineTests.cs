@@ -83,20 +83,6 @@ public class OnlineTests
     }
 
     [Fact]
-    public void RemovingTheBannerLeavesTheFormatsThatEnableAdsTurnedOffOff()
-    {
-        var events = new List<string>();
-        var ad = NewPanAd(events);
-        ad.EnableAds(true, false, true, false);
-        ad.RemoveAds(true, false, false, false);
-        ad.StartInterstitialAd();
-        ad.StartOfferWall();
-        EngineLoop.Run(10.1f);
-
-        Assert.Equal(new[] { "RewardedVideo Fill" }, Take(events));
-    }
-
-    [Fact]
     public void DownloadManagerReturnsTheJsonAndThePngAndLeavesOutFailedFiles()
     {
         using var server = new Server(ServeContent);

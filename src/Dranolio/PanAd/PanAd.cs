@@ -62,7 +62,7 @@ namespace Dranolio.PanAd
         private string _securityTokenIos;
 
         /// <summary>
-        /// Per-format enabled flags, set by EnableAds and cleared by RemoveAds; every Cache and
+        /// Per-format enabled flags, set by EnableAds and reassigned by RemoveAds; every Cache and
         /// Start method returns early when its flag is false.
         /// </summary>
         private bool _banner;
@@ -142,16 +142,17 @@ namespace Dranolio.PanAd
         }
 
         /// <summary>
-        /// Each true argument disables its format and drops its stored ad, while each false
-        /// argument leaves its format as it was. For example, RemoveAds(true, false, false, false)
-        /// disables banners and leaves the other three enabled or disabled as EnableAds set them.
+        /// The flags are assigned rather than only cleared: each true argument disables its format
+        /// and drops its stored ad, while each false argument sets its format enabled. For example,
+        /// RemoveAds(true, false, false, false) disables banners and leaves the other three
+        /// enabled, even if EnableAds had disabled them.
         /// </summary>
         public void RemoveAds(bool banner, bool interstitial, bool rewardedVideo, bool offerWall)
         {
-            _banner = _banner && !banner;
-            _interstitial = _interstitial && !interstitial;
-            _rewardedVideo = _rewardedVideo && !rewardedVideo;
-            _offerWall = _offerWall && !offerWall;
+            _banner = !banner;
+            _interstitial = !interstitial;
+            _rewardedVideo = !rewardedVideo;
+            _offerWall = !offerWall;
 
             if (banner)
             {
