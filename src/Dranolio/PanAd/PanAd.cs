@@ -93,7 +93,8 @@ namespace Dranolio.PanAd
         /// </summary>
         private BannerAd _bannerAd;
         /// <summary>
-        /// Set after the first Start on the banner; later shows call Show instead of Start.
+        /// Set after the first Start on the held banner; later shows call Show instead of Start. A
+        /// new banner clears it, so its first show starts it.
         /// </summary>
         private bool _bannerAdStartCalled;
         
@@ -512,6 +513,7 @@ namespace Dranolio.PanAd
                     break;
                 case AdFormat.BANNER:
                     _bannerAd = ad as BannerAd;
+                    _bannerAdStartCalled = false;
                     adType = AdType.Banner;
                     _bannerCachingInProgress = false;
                     break;

@@ -53,7 +53,7 @@ namespace Dranolio.PanDownloadManager
         public float CurrentProgress;
         /// <summary>
         /// Length of each stall-check window. A download times out only when its progress has grown
-        /// by less than 0.02 since the baseline recorded at the end of an earlier window.
+        /// by less than 0.02 since the baseline recorded at the end of the previous window.
         /// </summary>
         public float TimeoutDuration; // in secs
         /// <summary>
@@ -66,8 +66,8 @@ namespace Dranolio.PanDownloadManager
         private float _lastProgress;
         private bool _isTimeOut;
         /// <summary>
-        /// When true, the next pass keeps the current request, try count and progress baseline
-        /// instead of taking a fresh queue head.
+        /// When true, the next pass keeps the current request and try count instead of taking a
+        /// fresh queue head.
         /// </summary>
         private bool _willRetry;
         private int _tryCount;
@@ -125,8 +125,8 @@ namespace Dranolio.PanDownloadManager
 
         /// <summary>
         /// Adds the full size of every collected result plus the in-progress share of the current
-        /// request. For example, one finished file of size 300 and a current file of size 700 at
-        /// progress 0.5 give 300 + 350 = 650.
+        /// request while it is still queued. For example, one finished file of size 300 and a
+        /// current file of size 700 at progress 0.5 give 300 + 350 = 650.
         /// </summary>
         public int GetDownloadedFileSize()
         {
@@ -143,22 +143,27 @@ namespace Dranolio.PanDownloadManager
                 downloadedSize += downloadedFile.Key.FileSize;
             }
 
-            if (CurrentDownloadRequest != null)
+            if (CurrentDownloadRequest != null && _downloadQueue.Contains(CurrentDownloadRequest))
                 downloadedSize += Mathf.RoundToInt((CurrentDownloadRequest.FileSize) * CurrentProgress);
                     
             return downloadedSize;
         }
 
         /// <summary>
-        /// Divides the collected size by the queued size; for example, 650 over 1000 gives 0.65. It
-        /// returns -1 when the total is unknown or zero.
+        /// Divides the collected size by the queued size plus the collected results' sizes; for
+        /// example, 650 over 700 + 300 gives 0.65. It returns -1 when either size is unknown or the
+        /// total is zero.
         /// </summary>
         public float GetTotalDownloadProgress()
         {
             var totalSize = GetTotalDownloadSize();
             var downloadedFileSize = GetDownloadedFileSize();
+            // Collected files have left the queue, so their sizes are added back to the total.
+            if (totalSize != -1)
+                foreach (var downloadedFile in _downloadedFiles)
+                    totalSize += downloadedFile.Key.FileSize;
 
-            if (totalSize > 0f && downloadedFileSize >= -1f)
+            if (totalSize > 0f && downloadedFileSize > -1f)
                 return (float)downloadedFileSize / totalSize;
             
             return -1f;
@@ -293,7 +298,7 @@ namespace Dranolio.PanDownloadManager
 
             if (_downloadQueue.Count > 0)
             {
-                // A retry reuses the request, try count and baseline left by the failed pass.
+                // A retry reuses the request and try count left by the failed pass.
                 if (!_willRetry)     // if not retrying
                 {
                     CurrentDownloadRequest = null;
@@ -310,6 +315,9 @@ namespace Dranolio.PanDownloadManager
                 var www = new WWW(CurrentDownloadRequest.Uri.OriginalString);
 
                 _downloadStartedOn = DateTime.Now;
+                // Each try is a new download, so it starts without a timeout or a baseline.
+                _isTimeOut = false;
+                _lastProgress = 0;
 
                 while (!www.isDone)
                 {
@@ -324,10 +332,10 @@ namespace Dranolio.PanDownloadManager
                     }
 
                     // When a window closes, a baseline is recorded if none has yet reached 0.001;
-                    // once a baseline exists it is never moved, and later windows compare against
-                    // it. For example, with a 10-second window, progress 0.30 becomes the
-                    // baseline; 0.31 ten seconds later is a gain of 0.01, under 0.02, so the
-                    // download times out.
+                    // once a baseline exists, each window compares against it and then moves it
+                    // to the current progress. For example, with a 10-second window, progress
+                    // 0.30 becomes the baseline; 0.31 ten seconds later is a gain of 0.01, under
+                    // 0.02, so the download times out.
                     if (timePassed.TotalSeconds > TimeoutDuration)
                     {
                         if (_lastProgress < 0.001)
@@ -344,6 +352,7 @@ namespace Dranolio.PanDownloadManager
                                 break;
                             }
                             Log.Debug($"Check for timeout ->  + Current: {CurrentProgress} --- Last: {_lastProgress} --- Diff: {progressDiff}", string.Empty);
+                            _lastProgress = CurrentProgress;
                         }
 
                         _downloadStartedOn = DateTime.Now;
@@ -389,6 +398,7 @@ namespace Dranolio.PanDownloadManager
                         // lock before any waiting pass resumes on the next frame.
                         StartCoroutine("DownloadAndCache");
                     }
+                    www.Dispose();
                     yield break;
                 }
                 
