@@ -119,12 +119,47 @@ public class EndlessRunTests
         Assert.Equal(1, (int) TestGame.Start(dataPath).Game.PlayerData.Gold);
     }
 
+    [Fact]
+    public void ARecursionRocketSplitsIntoTwoRocketsOneDepthLess()
+    {
+        var scene = StartRun();
+        scene.ProjectileController.LaunchRocketFromAnExternalLauncher(FarLauncher(scene), 1);
+        var parent = Object.FindObjectsOfType<RecursionRocket>().Single();
+        parent.Depth = 2;
+        Program.Wait(4.1f);
+        var children = Object.FindObjectsOfType<RecursionRocket>().Where(rocket => rocket != parent);
+        Assert.Equal(new[] { 1, 1 }, children.Select(rocket => rocket.Depth));
+    }
+
+    [Fact]
+    public void ARecursionRocketTakenAgainFromThePoolStartsAtItsPrefabsDepth()
+    {
+        var scene = StartRun();
+        var launcher = FarLauncher(scene);
+        scene.ProjectileController.LaunchRocketFromAnExternalLauncher(launcher, 1);
+        Program.Wait(4.1f);
+        foreach (var rocket in Object.FindObjectsOfType<RecursionRocket>())
+            rocket.Explode(-1);
+        Program.Wait(2f);
+        for (var i = 0; i < 3; i++)
+            scene.ProjectileController.LaunchRocketFromAnExternalLauncher(launcher, 1);
+        Assert.All(Object.FindObjectsOfType<RecursionRocket>(), rocket => Assert.Equal(1, rocket.Depth));
+    }
+
     private static Scene StartRun(string dataPath = null)
     {
         var scene = TestGame.Start(dataPath);
         Program.Click("PlayButton");
         Program.Wait(3f);
         return scene;
+    }
+
+    // A launcher far to the plane's side: its rockets fly for seconds before they reach anything.
+    private static Transform FarLauncher(Scene scene)
+    {
+        var launcher = new GameObject("Launcher").transform;
+        launcher.position = scene.PlayerCarrier.transform.position + Vector3.right * 100f;
+        return launcher;
     }
 
     private static Rocket LiveRocket()

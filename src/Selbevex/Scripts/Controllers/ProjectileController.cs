@@ -158,7 +158,10 @@ namespace Selbevex.Scripts.Controllers
         {
             for (var i = _rockets.Count - 1; i >= 0; i--)
             {
-                _rockets[i].DeactivateEntity();
+                if (explodeActives)
+                    _rockets[i].Explode(-1);
+                else
+                    _rockets[i].DeactivateEntity();
             }
         }
 
@@ -224,11 +227,11 @@ namespace Selbevex.Scripts.Controllers
         {
             var heading = recursionRocket.transform.rotation * Quaternion.AngleAxis(60f, ForwardVector);
             var rocket = LaunchProjectile(1, _playerCarrier, recursionRocket.transform.position, heading);
-            ((RecursionRocket) rocket).Depth--;
+            ((RecursionRocket) rocket).Depth = recursionRocket.Depth - 1;
             
             heading = recursionRocket.transform.rotation * Quaternion.AngleAxis(-60f, ForwardVector);
             rocket = LaunchProjectile(1, _playerCarrier, recursionRocket.transform.position, heading);
-            ((RecursionRocket) rocket).Depth--;
+            ((RecursionRocket) rocket).Depth = recursionRocket.Depth - 1;
         }
 
         private void RocketOnExpired(Rocket rocket, Vector2 pos)
@@ -493,6 +496,8 @@ namespace Selbevex.Scripts.Controllers
             rocketCmp.SpeedCap = speedCap;
             rocketCmp.InitialSpeed = topSpeed;
             rocketCmp.ManeuverAbility = maneuverAbility;
+            if (rocketCmp is RecursionRocket recursionRocket)
+                recursionRocket.Depth = ((RecursionRocket) _rocketPrefabsArray[type]).Depth;
             _rockets.Add(rocketCmp);
             return rocketCmp;
         }
