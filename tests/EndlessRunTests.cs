@@ -95,6 +95,26 @@ public class EndlessRunTests
     }
 
     [Fact]
+    public void ATapWhoseFingerWandersAFewPixelsDoesNotSteer()
+    {
+        var scene = StartRun();
+        Program.Drag(new Vector2(5f, 0f));
+        Program.Wait(0.5f);
+        Assert.True(scene.PlayerCarrier.Heading.x < 0.1f);
+    }
+
+    [Fact]
+    public void PointerUpIsRaisedOnceWhenTheFingerLifts()
+    {
+        var scene = StartRun();
+        var ups = 0;
+        scene.GameSceneController.InputController.PointerUp += id => ups++;
+        Program.Drag(new Vector2(300f, 0f));
+        Program.Wait(1f);
+        Assert.Equal(1, ups);
+    }
+
+    [Fact]
     public void AnExplodedRocketScoresAndDropsACoinThatThePlaneCollects()
     {
         var dataPath = TestGame.NewDataPath();

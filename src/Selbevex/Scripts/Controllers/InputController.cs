@@ -24,7 +24,7 @@ namespace Selbevex.Scripts.Controllers
         /// </summary>
         public float DragThresholdMultiplier = 0.15f;
 
-        public float InchDragThreshold => DragThresholdMultiplier * 0.004f;
+        public float InchDragThreshold => DragThresholdMultiplier * 0.4f;
 
         private float PixelDragThreshold =>
             InchDragThreshold * Singleton<Utilities.ScreenUtility>.Instance.Dpi;
@@ -131,7 +131,7 @@ namespace Selbevex.Scripts.Controllers
 
                 var delta = pos - basePos;
 
-                if (_dragStarted && delta.sqrMagnitude >= PixelDragThreshold * PixelDragThreshold)
+                if (_dragStarted && (UsePerFrameDelta ? delta != Vector2.zero : delta.sqrMagnitude >= PixelDragThreshold * PixelDragThreshold))
                 {
                     OnDrag(delta, 0);
                 }
@@ -143,7 +143,7 @@ namespace Selbevex.Scripts.Controllers
 
         private void HandleTouchInput()
         {
-            if (Input.touchCount == 0)
+            if (Input.touchCount == 0 && _pointerDown)
             {
                 OnPointerUp(Vector2.zero, 0);
             }
@@ -176,7 +176,7 @@ namespace Selbevex.Scripts.Controllers
                         ? touch.deltaPosition
                         : touch.position - _pressPosition;
 
-                    if (delta.sqrMagnitude >= PixelDragThreshold * PixelDragThreshold)
+                    if (_dragStarted && (UsePerFrameDelta ? delta != Vector2.zero : delta.sqrMagnitude >= PixelDragThreshold * PixelDragThreshold))
                     {
                         OnDrag(delta, touch.fingerId);
                     }
