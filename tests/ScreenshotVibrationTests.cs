@@ -69,6 +69,25 @@ public class ScreenshotVibrationTests
         Assert.Null(Find<Image>(scene, "ScreenshotImage").sprite);
     }
 
+    [Fact]
+    public void AScreenshotTakenAgainOrLeftReleasesTheFormerTexture()
+    {
+        var scene = TestGame.Start();
+        var controller = scene.Canvas.GetComponentInChildren<ScreenshotController>();
+        var image = Find<Image>(scene, "ScreenshotImage");
+        controller.TakeScreenShot();
+        Program.Wait(0.5f);
+        var first = image.sprite.texture;
+        controller.TakeScreenShot();
+        Program.Wait(0.5f);
+        Assert.True(first == null);
+
+        var second = image.sprite.texture;
+        Program.Click("ChallengesButton");
+        Program.Wait(1f);
+        Assert.True(second == null);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -65,6 +65,7 @@ namespace Selbevex.Scripts.Controllers
                 _screenshotContainer.transform.localScale = Vector3.zero;
                 if(_ssImage.sprite != null)
                 {
+                    Destroy(_ssImage.sprite.texture);
                     _ssImage.sprite = null;
                     _currentTries = 0;
                     Screenshot.DeleteScreenshot();
@@ -108,6 +109,7 @@ namespace Selbevex.Scripts.Controllers
         public void ClearScreenShot() {
             _screenshotOverlay.SetActive(true);
             _screenshotContainer.transform.localScale = Vector3.zero;
+            if (_ssImage.sprite != null) Destroy(_ssImage.sprite.texture);
             _ssImage.sprite = null;
             Screenshot.DeleteScreenshot();
         }
@@ -125,6 +127,7 @@ namespace Selbevex.Scripts.Controllers
             texture.Apply();
             if (texture.height > 8)
             {
+                if (_ssImage.sprite != null) Destroy(_ssImage.sprite.texture);
                 _ssImage.sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height),
                     new Vector2(0.5f, 0.5f));
                 _ssImage.preserveAspect = true;
@@ -136,6 +139,7 @@ namespace Selbevex.Scripts.Controllers
             }
             else
             {
+                Destroy(texture);
                 _currentTries++;
                 Debug.LogError("Failed to read screenshot image. Current tries: " + _currentTries);
                 if(_currentTries < _maximumTries)
