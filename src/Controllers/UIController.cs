@@ -123,6 +123,7 @@ namespace Controllers
             if (newView != null)
                 StartCoroutine(SwitchViewsAsync(newView, intermissionCallback, finishCallback));
             else {
+                intermissionCallback?.Invoke();
                 finishCallback?.Invoke();
                 ViewChangeStarted?.Invoke(CurrentView);
                 ViewChanged?.Invoke(CurrentView);

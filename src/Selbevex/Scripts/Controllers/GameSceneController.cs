@@ -142,6 +142,10 @@ namespace Selbevex.Scripts.Controllers
             _playerCarrier.enabled = true;
             _playerCarrier.Avatar.ToggleTrail(true);
             _playerCarrier.ResetEntity();
+            if (_shielded)
+            {
+                ShieldEffectStarted?.Invoke();
+            }
             
             if (Game.Instance.PlayerData.IsVip)
             {

@@ -31,7 +31,7 @@ namespace Selbevex.Scripts.Controllers
         
         private void OnEnable()
         {
-            if (IsVibrationEnabled)
+            if (IsVibrationEnabled && !_vibrationEnabled)
             {
                 ToggleVibration(true);
             }
