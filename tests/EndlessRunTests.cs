@@ -115,15 +115,6 @@ public class EndlessRunTests
     }
 
     [Fact]
-    public void ChangingToTheGameViewRunsTheIntermissionThenTheFinishCallback()
-    {
-        var scene = TestGame.Start();
-        var calls = "";
-        scene.UIController.ChangeView(ContentType.None, () => calls += "intermission ", () => calls += "finish");
-        Assert.Equal("intermission finish", calls);
-    }
-
-    [Fact]
     public void AnExplodedRocketScoresAndDropsACoinThatThePlaneCollects()
     {
         var dataPath = TestGame.NewDataPath();

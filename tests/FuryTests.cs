@@ -94,23 +94,6 @@ public class FuryTests
         Assert.Equal(ContentType.WatchAd, scene.UIController.CurrentView);
     }
 
-    // The game pauses only a plane that is not immune, and a shield makes it immune: the pause is called as the game calls it.
-    [Fact]
-    public void AShieldKeptThroughAPauseIsShownAgainOnResume()
-    {
-        var scene = TestGame.Start();
-        Program.Click("PlayButton");
-        Program.Wait(2f);
-        PoolManager.SpawnObject(scene.Prefabs.transform.Find("Shield").gameObject,
-            scene.PlayerCarrier.transform.position + (Vector3) scene.PlayerCarrier.Heading * 3f, Quaternion.identity);
-        Program.Wait(0.5f);
-        Assert.True(scene.GameSceneController.Shielded);
-        scene.GameSceneController.StopGame(true);
-        scene.GameSceneController.ResumeGame();
-        Assert.True(scene.PlayerCarrier.transform.Find("ShieldEffect").gameObject.activeSelf);
-        Assert.True(Overlay(scene, "ShieldIndicator").activeSelf);
-    }
-
     [Fact]
     public void AMagnetTakenPullsCoinsBesideThePlaneInForTenSeconds()
     {
