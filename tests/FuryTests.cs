@@ -126,6 +126,26 @@ public class FuryTests
     }
 
     [Fact]
+    public void AMagnetTakenAsTheLastOneEndsKeepsTheMagnetOn()
+    {
+        var scene = TestGame.Start();
+        Program.Click("PlayButton");
+        Program.Wait(2f);
+        var carrier = scene.PlayerCarrier;
+        var magnetPrefab = scene.Prefabs.transform.Find("Magnet").gameObject;
+        PoolManager.SpawnObject(magnetPrefab, carrier.transform.position + (Vector3) carrier.Heading, Quaternion.identity);
+        Program.Wait(0.5f);
+        while (Overlay(scene, "MagnetIndicator").activeSelf)
+            Program.Wait(0.05f);
+
+        // The second magnet is taken while the first one's close animation still runs.
+        PoolManager.SpawnObject(magnetPrefab, carrier.transform.position + (Vector3) carrier.Heading, Quaternion.identity);
+        Program.Wait(1f);
+        Assert.True(Overlay(scene, "MagnetIndicator").activeSelf);
+        Assert.True(carrier.transform.Find("CoinMagnet").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void PickupsNotTakenExpireAndCoinsLeftAreReleasedWhenTheRunEnds()
     {
         var scene = TestGame.Start();

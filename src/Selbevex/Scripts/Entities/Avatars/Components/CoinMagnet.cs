@@ -61,7 +61,7 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
 
         public void Toggle(bool on)
         {
-            if (gameObject.activeSelf == on)
+            if (gameObject.activeSelf == on && _openCloseAnimation == null)
             {
                 return;
             }
@@ -96,7 +96,7 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
             {
                 _abortPulse = false;
                 
-                if (enabled)
+                if (enabled && _pulseAnimation == null)
                 {
                     _pulseAnimation =  CoroutineController.Instance.StartCoroutine(PulseAnimation());
                 }
@@ -169,7 +169,7 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
                 timer += Time.deltaTime;
             }
             
-            timer = 1.0f - currentScale;
+            timer = (1.0f - currentScale) * duration;
             while (timer < duration)
             {
                 var t = timer / duration;
@@ -204,8 +204,9 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
                 _pulse.transform.localScale = Vector3.one;
                 var clr = _pulse.color;
                 clr.a = _alphaCurve.Evaluate(1.0f);
+                _pulse.color = clr;
                 _pulse.enabled = true;   
-                yield return CoroutineController.Instance.StartCoroutine(CloseAnimation(true));
+                yield return CloseAnimation(true);
             }
 
             _pulseAnimation = null;
