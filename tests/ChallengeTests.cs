@@ -153,6 +153,33 @@ public class ChallengeTests
     }
 
     [Fact]
+    public void TheTimeTrialTimerHoldsInTheWatchAdPopupAndCountsOnAfterAContinue()
+    {
+        var dataPath = TestGame.NewDataPath();
+        TestGame.Start(dataPath).Game.PlayerData.ChallengeLevels[GameMode.TimeTrial] = 36;
+        Game.Instance.PlayerData.Save();
+        var scene = StartChallenge(GameMode.TimeTrial, dataPath);
+        Program.Wait(10.5f);
+        // Past PanAd's first caching (a video is held); a rocket put on the plane once it is not immune (fury).
+        for (var i = 0; i < 100 && scene.UIController.CurrentView != ContentType.WatchAd; i++)
+        {
+            if (!scene.PlayerCarrier.Immune && LiveRocket() != null)
+                LiveRocket().transform.position = scene.PlayerCarrier.Avatar.transform.position;
+            Program.Wait(0.1f);
+        }
+
+        WaitForResult(scene, 1f, ContentType.WatchAd);
+        var shown = int.Parse(TestGame.Text(scene, "TimerText"));
+        Program.Wait(2f);
+        Assert.Equal(shown, int.Parse(TestGame.Text(scene, "TimerText")));
+
+        Program.Click("ContinueButton");
+        Program.Wait(3.05f);
+        Assert.Equal(ContentType.None, scene.UIController.CurrentView);
+        Assert.Equal(shown - 3, int.Parse(TestGame.Text(scene, "TimerText")));
+    }
+
+    [Fact]
     public void AHitFailsAfterTheWatchAdCountdownWithNoReward()
     {
         var scene = StartChallenge(GameMode.Waves);

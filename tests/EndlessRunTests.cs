@@ -119,6 +119,23 @@ public class EndlessRunTests
         Assert.Equal(1, (int) TestGame.Start(dataPath).Game.PlayerData.Gold);
     }
 
+    [Fact]
+    public void AnOverlayDisabledInARunNoLongerTakesItsScore()
+    {
+        var scene = StartRun();
+        var overlay = scene.UIController.GameplayOverlay.gameObject;
+        var score = overlay.transform.Find("Score").GetComponent<Text>();
+        overlay.SetActive(false);
+        var raised = 0;
+        scene.Game.ScoreChanged += value => raised = value;
+        var rocket = LiveRocket();
+        rocket.transform.position = scene.PlayerCarrier.transform.position + new Vector3(6f, 0f, 0f);
+        rocket.Explode(0);
+        Program.Wait(0.1f);
+        Assert.True(raised > 0);
+        Assert.Equal("0", score.text);
+    }
+
     private static Scene StartRun(string dataPath = null)
     {
         var scene = TestGame.Start(dataPath);

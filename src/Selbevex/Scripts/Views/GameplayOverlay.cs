@@ -107,6 +107,11 @@ namespace Selbevex.Scripts.Views
 
             Rocket.Exploded -= OnRocketExploded;
 
+            Game.Instance.ScoreChanged -= OnScoreChanged;
+            ChallengeController.RocketExploded -= OnRocketExploded;
+            ChallengeController.FuryGained -= OnFuryGained;
+            ChallengeController.EnemyEliminated -= OnEnemyEliminated;
+
             _isFuryCounterEnabled = false;
             _furyHitCounter = 0;
         }
@@ -259,6 +264,10 @@ namespace Selbevex.Scripts.Views
 
         private void OnGameStopped(bool isStopped)
         {
+            if (isStopped && Game.Instance.Mode == GameMode.TimeTrial)
+            {
+                StopCoroutine(_timerCoroutine);
+            }
         }
 
         private void OnGameResumed()
