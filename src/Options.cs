@@ -39,6 +39,8 @@ public class Options : MonoBehaviour
         _restorePurchaseButton.gameObject.SetActive((bool)Game.Instance.PlayerData.IsAdsActive && !(bool)Game.Instance.PlayerData.IsVip);
 
         _isAnimationFinished = true;
+        if (_isOptionsOn)
+            ToggleOptions(_isOptionsOn);
         _isOptionsOn = false;
 
         _optionsRaycastTargetButton.gameObject.SetActive(false);

@@ -393,7 +393,7 @@ namespace Selbevex.Scripts.Entities
             Physics2D.IgnoreLayerCollision(9, 8);
             Physics2D.IgnoreLayerCollision(19, 8);
             StartInvinciblityAnimation(.5f);
-            CoroutineController.DoAfterGivenTime(time, () =>
+            CoroutineController.Instance.StartTimerCoroutine("Invincible", time, () =>
             {
                 Physics2D.IgnoreLayerCollision(9, 8, false);
                 Physics2D.IgnoreLayerCollision(19, 8, false);
@@ -509,7 +509,7 @@ namespace Selbevex.Scripts.Entities
                         _avatar.SetColor(new Color(_avatar.CurrentColor.r, _avatar.CurrentColor.g, _avatar.CurrentColor.b, val));
                     }).setOnComplete(delegate { tweenTrack1 = !tweenTrack1; });
                 yield return new WaitUntil(() => tweenTrack1 != tweenTrack2);
-                tweenTrack1 = tweenTrack2;
+                tweenTrack2 = tweenTrack1;
             }
         }
     }
