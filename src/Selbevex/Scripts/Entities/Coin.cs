@@ -46,8 +46,7 @@ namespace Selbevex.Scripts.Entities
 
         private void OnTriggerEnter2D(Collider2D info)
         {
-            var layer = info.gameObject.layer;
-            if (layer == 8) 
+            if (info.gameObject.layer == (int)GameLayersEnum.Player)
             {
                 CoinCollected?.Invoke(1);
                 if (_expireCoroutine != null)
@@ -118,8 +117,7 @@ namespace Selbevex.Scripts.Entities
                 var t = timer / animDuration;
                 var pos = Vector3.Lerp(initialPosition, targetPosition,
                     _floatingCurve.Evaluate(t));
-                var a = Mathf.Lerp(initialAlpha, 0, t);
-                col.a = a;
+                col.a = Mathf.Lerp(initialAlpha, 0, t);
                 spriteRenderer.color = col;
                 transform.position = pos;
                 yield return null;

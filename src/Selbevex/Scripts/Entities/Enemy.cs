@@ -25,7 +25,7 @@ namespace Selbevex.Scripts.Entities
         
         public int Lives => Cannons.Count;
         
-        protected virtual void OnTriggerEnter2D(Collider2D other1)
+        protected virtual void OnTriggerEnter2D(Collider2D other)
         {
             TerminateCannon();
         }

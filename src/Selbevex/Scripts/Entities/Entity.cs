@@ -21,8 +21,7 @@ namespace Selbevex.Scripts.Entities
 
         protected void Update()
         {
-            float deltaTime = Time.deltaTime;
-            UpdateEntity(deltaTime);
+            UpdateEntity(Time.deltaTime);
         }
 
         #endregion

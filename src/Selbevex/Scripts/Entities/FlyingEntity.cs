@@ -85,9 +85,9 @@ namespace Selbevex.Scripts.Entities
 
                     ParticleSystem.MainModule trailMain = _avatar.Trail.ParticleSystem.main;
 
-                    float signedAngleDR = Vector2.SignedAngle(_heading.Value, Vector2.up);
+                    float headingAngle = Vector2.SignedAngle(_heading.Value, Vector2.up);
 
-                    trailMain.startRotation = new ParticleSystem.MinMaxCurve(signedAngleDR * Mathf.Deg2Rad);
+                    trailMain.startRotation = new ParticleSystem.MinMaxCurve(headingAngle * Mathf.Deg2Rad);
 
 
                 }

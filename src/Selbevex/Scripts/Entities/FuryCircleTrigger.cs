@@ -100,22 +100,22 @@ namespace Selbevex.Scripts.Entities
         }
 
         public void OnFuryModeEnter(FuryData furyData) {
-            float fd;
+            float duration;
             if (Game.Instance.Mode == GameMode.Arcade)
             {
-                fd = _furyDuration - 2;
+                duration = _furyDuration - 2;
             }
             else if(Game.Instance.Mode == GameMode.Fury) {
-                fd = _furyDuration * 0.16f;
+                duration = _furyDuration * 0.16f;
             }
             else
             {
-                fd = _furyDuration;
+                duration = _furyDuration;
             }
 
             _isFuryActive = true;
-            _currentTimeValue = fd;
-            _requiredSeconds = fd;
+            _currentTimeValue = duration;
+            _requiredSeconds = duration;
         }
 
         public void OnFuryModeExit(int rocketExplosionCount) {

@@ -390,24 +390,24 @@ namespace Selbevex.Scripts.Entities
         {
             StopInvinciblityAnimation();
             ToggleImmunity(true);
-            Physics2D.IgnoreLayerCollision(9, 8);
-            Physics2D.IgnoreLayerCollision(19, 8);
+            Physics2D.IgnoreLayerCollision((int)GameLayersEnum.FurySpawn, (int)GameLayersEnum.Player);
+            Physics2D.IgnoreLayerCollision(19, (int)GameLayersEnum.Player);
             StartInvinciblityAnimation(.5f);
             CoroutineController.Instance.StartTimerCoroutine("Invincible", time, () =>
             {
-                Physics2D.IgnoreLayerCollision(9, 8, false);
-                Physics2D.IgnoreLayerCollision(19, 8, false);
+                Physics2D.IgnoreLayerCollision((int)GameLayersEnum.FurySpawn, (int)GameLayersEnum.Player, false);
+                Physics2D.IgnoreLayerCollision(19, (int)GameLayersEnum.Player, false);
                 ToggleImmunity(false);
                 StopInvinciblityAnimation();
             });
         }
 
-        private void OnCoinMagnetCaughtItem(Transform transform)
+        private void OnCoinMagnetCaughtItem(Transform item)
         {
-            if (!_magnetPull.Contains(transform))
+            if (!_magnetPull.Contains(item))
             {
-                _magnetPull.Add(transform);
-                CoroutineController.Instance.StartCoroutine(MagnetPullCoroutine(transform, 12f, 12f));
+                _magnetPull.Add(item);
+                CoroutineController.Instance.StartCoroutine(MagnetPullCoroutine(item, 12f, 12f));
             }
         }
 
@@ -434,12 +434,12 @@ namespace Selbevex.Scripts.Entities
             _coinMagnet.CaughtItem += OnCoinMagnetCaughtItem;
         }
 
-        private void OnGameStarted(GameMode gameMode, bool playerRese)
+        private void OnGameStarted(GameMode gameMode, bool playerReset)
         {
             _coinMagnet.CaughtItem += OnCoinMagnetCaughtItem;
         }
 
-        private void OnGameStopped(bool b)
+        private void OnGameStopped(bool isPaused)
         {
             StopInvinciblityAnimation();
             _coinMagnet.CaughtItem -= OnCoinMagnetCaughtItem;
@@ -499,17 +499,17 @@ namespace Selbevex.Scripts.Entities
 
         private IEnumerator InvinciblityAnimation(float colorTweenTime)
         {
-            var tweenTrack1 = false;
-            var tweenTrack2 = false;
+            var fadingIn = false;
+            var handledFadingIn = false;
             while (true)
             {
-                _invinciblityAnimationTween = LeanTween.value(_avatar.gameObject, (tweenTrack1 ? 0f : 1f), (tweenTrack1 ? 1f : 0), colorTweenTime)
+                _invinciblityAnimationTween = LeanTween.value(_avatar.gameObject, (fadingIn ? 0f : 1f), (fadingIn ? 1f : 0), colorTweenTime)
                     .setOnUpdate(delegate(float val)
                     {
                         _avatar.SetColor(new Color(_avatar.CurrentColor.r, _avatar.CurrentColor.g, _avatar.CurrentColor.b, val));
-                    }).setOnComplete(delegate { tweenTrack1 = !tweenTrack1; });
-                yield return new WaitUntil(() => tweenTrack1 != tweenTrack2);
-                tweenTrack2 = tweenTrack1;
+                    }).setOnComplete(delegate { fadingIn = !fadingIn; });
+                yield return new WaitUntil(() => fadingIn != handledFadingIn);
+                handledFadingIn = fadingIn;
             }
         }
     }

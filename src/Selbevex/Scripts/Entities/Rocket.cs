@@ -59,7 +59,7 @@ namespace Selbevex.Scripts.Entities
 
         private void OnTriggerEnter2D(Collider2D other)
         {
-            if (other.gameObject.layer == 9)
+            if (other.gameObject.layer == (int)GameLayersEnum.FurySpawn)
             {
                 CollidedWithRocket?.Invoke(this);
                 Explode(0);
@@ -81,8 +81,7 @@ namespace Selbevex.Scripts.Entities
             if (changeDirection)
             {
                 var angle = Vector2.SignedAngle(Vector2.up, (Vector2) e.transform.position - (Vector2) transform.position);
-                var t = Quaternion.AngleAxis(angle + UnityEngine.Random.Range(-15f, 15f), Vector3.forward) * Vector2.up;
-                transform.up = t;
+                transform.up = Quaternion.AngleAxis(angle + UnityEngine.Random.Range(-15f, 15f), Vector3.forward) * Vector2.up;
             }
 
             if (headingOverride.HasValue)
@@ -214,7 +213,7 @@ namespace Selbevex.Scripts.Entities
 
             var position = transform.position;
             _exploding = true;
-            var explodables = Physics2D.OverlapCircleAll(position, _blastRadius, 1 << 9);
+            var explodables = Physics2D.OverlapCircleAll(position, _blastRadius, 1 << (int)GameLayersEnum.FurySpawn);
             _mobile = false;
             _collider.enabled = false;
             _avatar.ToggleRenderer(false);

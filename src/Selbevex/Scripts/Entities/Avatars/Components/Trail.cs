@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Selbevex.Scripts.Controllers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -95,16 +96,16 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
 
             if (_trailRenderer)
             {
-                float negotiatedMaxLen = 0.0f;
-                var negotiatedPositions = new Vector3[_trailRenderer.positionCount];
-                int len = _trailRenderer.GetPositions(negotiatedPositions);
+                float trailLength = 0.0f;
+                var positions = new Vector3[_trailRenderer.positionCount];
+                int len = _trailRenderer.GetPositions(positions);
                 for (int i = 0; i < len - 1; ++i)
                 {
-                    negotiatedMaxLen += Vector3.Distance(negotiatedPositions[i], negotiatedPositions[i + 1]);                    
+                    trailLength += Vector3.Distance(positions[i], positions[i + 1]);                    
                 }
                 
-                Debug.Log("Max trail len is set to " + negotiatedMaxLen );
-                _maxLength = negotiatedMaxLen;
+                Debug.Log("Max trail len is set to " + trailLength );
+                _maxLength = trailLength;
             }
         }
 
@@ -138,12 +139,12 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
                 return;
             }
 
-            var blocksCheckedSet = new HashSet<Rocket>();
+            var checkedRockets = new HashSet<Rocket>();
             
-            CheckSegment(_trailStart.position, _vertices.First.Value, blocksCheckedSet);
+            CheckSegment(_trailStart.position, _vertices.First.Value, checkedRockets);
             for (var v = _vertices.First; v.Next != null; v = v.Next)
             {
-                CheckSegment(v.Value, v.Next.Value, blocksCheckedSet);
+                CheckSegment(v.Value, v.Next.Value, checkedRockets);
             }
         }
 
@@ -155,16 +156,16 @@ namespace Selbevex.Scripts.Entities.Avatars.Components
             float angle = Vector2.SignedAngle(UpVec, rectVec);
 
             var colNum = Physics2D.OverlapBoxNonAlloc(center, new Vector2(_width, height), angle, _colBuffer,
-                1 << 9);
+                1 << (int)GameLayersEnum.FurySpawn);
             if (colNum > 0)
             {
                 for (int i = 0; i < colNum; ++i)
                 {
-                    var col = _colBuffer[i].GetComponent<Rocket>();
-                    if (col && !checkSet.Contains(col))
+                    var rocket = _colBuffer[i].GetComponent<Rocket>();
+                    if (rocket && !checkSet.Contains(rocket))
                     {
-                        CollidedWithRocket?.Invoke(col);
-                        checkSet.Add(col);
+                        CollidedWithRocket?.Invoke(rocket);
+                        checkSet.Add(rocket);
                     }
                 }
             }
