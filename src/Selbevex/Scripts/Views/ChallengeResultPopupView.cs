@@ -40,7 +40,7 @@ namespace Selbevex.Scripts.Views
             _achievedShipContainer.SetActive(false);
             _previousLevelText.transform.localPosition = new Vector3(5f, -8f, 0f);
             _newLevelText.transform.localPosition = new Vector3(5f, -88f, 0f);
-            _coinBalance = (int) Game.Instance.PlayerData.Gold;
+            _coinBalance = Game.Instance.PlayerData.Gold;
             _earnedCoinText.text = "0";
             _coinBalanceText.text = _coinBalance.ToString();
             ShowResult();

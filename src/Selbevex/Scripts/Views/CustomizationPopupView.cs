@@ -27,7 +27,7 @@ namespace Selbevex.Scripts.Views
 		private List<ShipCustomizationItem>          _ships;
 		private List<BackgroundCostumizationItem>    _backgrounds;
 		private List<TrailCustomizationItem>         _trails;
-		private List<FuryModeCustomizationItem>      _furryModes;
+		private List<FuryModeCustomizationItem>      _furyModes;
 		
 		private BaseCustomizationItem       _selectedItem;
 		private ShipCustomizationItem       _equippedShip;
@@ -48,7 +48,7 @@ namespace Selbevex.Scripts.Views
 			_ships = new List<ShipCustomizationItem>();
 			_backgrounds = new List<BackgroundCostumizationItem>();
 			_trails = new List<TrailCustomizationItem>();
-			_furryModes = new List<FuryModeCustomizationItem>();
+			_furyModes = new List<FuryModeCustomizationItem>();
 			PopulateShips(new List<ShipData>(AssetContainer.Instance.AllShipPrefabs));
 			PopulateBackgrounds(new List<BackgroundData>(AssetContainer.Instance.BackgroundPrefabs.Values));
 			PopulateTrails(new List<TrailData>(AssetContainer.Instance.TrailPrefabs.Values));
@@ -136,16 +136,16 @@ namespace Selbevex.Scripts.Views
 			}
 		}
 
-		private void PopulateFuryModes(List<FuryData> furryModeDatas)
+		private void PopulateFuryModes(List<FuryData> furyDatas)
 		{
-			furryModeDatas.Sort((x, y) => x.Price.Gold.CompareTo(y.Price.Gold));
+			furyDatas.Sort((x, y) => x.Price.Gold.CompareTo(y.Price.Gold));
 			
-			foreach (var data in furryModeDatas)
+			foreach (var data in furyDatas)
 			{
-				var obj = Instantiate(_furyCustomizationItemPrefab, _furyScrollView.content);
-				var item = obj.GetComponent<FuryModeCustomizationItem>();
+				var furyObj = Instantiate(_furyCustomizationItemPrefab, _furyScrollView.content);
+				var item = furyObj.GetComponent<FuryModeCustomizationItem>();
 				item.Set(data, Game.Instance.PlayerData);
-				_furryModes.Add(item);
+				_furyModes.Add(item);
 				if (item.IsActive())
 				{
 					_equippedFuryMode = item;
@@ -170,15 +170,15 @@ namespace Selbevex.Scripts.Views
 				Destroy(_trails[i].gameObject);
 			}
 
-			for (int i = 0; i < _furryModes.Count; i++)
+			for (int i = 0; i < _furyModes.Count; i++)
 			{
-				Destroy(_furryModes[i].gameObject);
+				Destroy(_furyModes[i].gameObject);
 			}
 
 			_ships.Clear();
 			_backgrounds.Clear();
 			_trails.Clear();
-			_furryModes.Clear();
+			_furyModes.Clear();
 
 			BaseCustomizationItem.Clicked -= ItemOnClicked;
 			ShipCustomizationItem.ShipEquipped -= ShipOnEquipped;
@@ -191,11 +191,11 @@ namespace Selbevex.Scripts.Views
 
 		private void ItemOnClicked(BaseCustomizationItem baseCustomizationItem)
 		{
-			ShipData shipCostumizationItem = baseCustomizationItem._data as ShipData;
+			ShipData shipData = baseCustomizationItem._data as ShipData;
 
-			if (shipCostumizationItem != null)
+			if (shipData != null)
 			{
-				if (shipCostumizationItem.IsAvailable() == false)
+				if (shipData.IsAvailable() == false)
 				{
 					return;
 				}
@@ -323,18 +323,18 @@ namespace Selbevex.Scripts.Views
 				float t = timer / duration;
 				t = Mathf.Sin(t * Mathf.PI * 0.5f);
 				
-				foreach (RectTransform pair in initialPositions.Keys)
+				foreach (RectTransform item in initialPositions.Keys)
 				{
-					pair.anchoredPosition = Vector3.Lerp(initialPositions[pair], targetPositions[pair], t);
+					item.anchoredPosition = Vector3.Lerp(initialPositions[item], targetPositions[item], t);
 				}
 
 				yield return null;
 				timer += Time.deltaTime;
 			}
 			
-			foreach (RectTransform pair in initialPositions.Keys)
+			foreach (RectTransform item in initialPositions.Keys)
 			{
-				pair.anchoredPosition = targetPositions[pair];
+				item.anchoredPosition = targetPositions[item];
 			}
 		}
 
@@ -369,18 +369,18 @@ namespace Selbevex.Scripts.Views
 				float t = timer / duration;
 				t = Mathf.Sin(t * Mathf.PI * 0.5f);
 				
-				foreach (RectTransform pair in initialPositions.Keys)
+				foreach (RectTransform item in initialPositions.Keys)
 				{
-					pair.anchoredPosition = Vector3.Lerp(targetPositions[pair], initialPositions[pair], t);
+					item.anchoredPosition = Vector3.Lerp(targetPositions[item], initialPositions[item], t);
 				}
 
 				yield return null;
 				timer += Time.deltaTime;
 			}
 			
-			foreach (RectTransform pair in initialPositions.Keys)
+			foreach (RectTransform item in initialPositions.Keys)
 			{
-				pair.anchoredPosition = targetPositions[pair];
+				item.anchoredPosition = targetPositions[item];
 			}
 		}
 	}
