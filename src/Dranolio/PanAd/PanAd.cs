@@ -204,13 +204,13 @@ namespace Dranolio.PanAd
         {
             if (!_banner)
             {
-                _log.Error("Banner is disabled", string.Empty);
+                _log.Error("Banner is disabled");
                 return;
             }
 
             if (_bannerAd == null)
             {
-                _log.Error("Banner Ad is null!", string.Empty);
+                _log.Error("Banner Ad is null!");
                 if (reCacheIfFails)
                 {
                     // Clearing the guard first forces CacheBanner to send a new request even if an
@@ -229,13 +229,13 @@ namespace Dranolio.PanAd
         {
             if (!_banner)
             {
-                _log.Error("Banner is disabled", string.Empty);
+                _log.Error("Banner is disabled");
                 return;
             }
 
             if (_bannerAd == null)
             {
-                _log.Error("Banner Ad is null", string.Empty);
+                _log.Error("Banner Ad is null");
                 if (reCacheIfFails)
                 {
                     _bannerCachingInProgress = false;
@@ -284,13 +284,13 @@ namespace Dranolio.PanAd
         {
             if (!_interstitial)
             {
-                _log.Error("Interstitial is disabled", string.Empty);
+                _log.Error("Interstitial is disabled");
                 return;
             }
 
             if (_interstitialAd == null)
             {
-                _log.Error("Interstitial Ad is null!", string.Empty);
+                _log.Error("Interstitial Ad is null!");
                 if (reCacheIfFails)
                 {
                     _interstitialCachingInProgress = false;
@@ -314,13 +314,13 @@ namespace Dranolio.PanAd
         {
             if (!_rewardedVideo)
             {
-                _log.Error("Rewarded Video is disabled", string.Empty);
+                _log.Error("Rewarded Video is disabled");
                 return;
             }
             
             if (_rewardedVideoAd == null)
             {
-                _log.Error("Rewarded Video is null!", string.Empty);
+                _log.Error("Rewarded Video is null!");
                 if (reCacheIfFails)
                 {
                     _rewardedVideoCachingInProgress = false;
@@ -338,13 +338,13 @@ namespace Dranolio.PanAd
         {
             if (!_offerWall)
             {
-                _log.Error("Offer Wall is disabled", string.Empty);
+                _log.Error("Offer Wall is disabled");
                 return;
             }
 
             if (_offerWallAd == null)
             {
-                _log.Error("Offer Wall is null", string.Empty);
+                _log.Error("Offer Wall is null");
                 if (reCacheIfFails)
                 {
                     _offerWallCachingInProgress = false;
@@ -403,13 +403,13 @@ namespace Dranolio.PanAd
         {
             if (!_banner)
             {
-                _log.Error("Banner is disabled", string.Empty);
+                _log.Error("Banner is disabled");
                 return;
             }
 
             if (_bannerCachingInProgress)
             {
-                _log.Error("Banner is already caching", string.Empty);
+                _log.Error("Banner is already caching");
                 return;
             }
 
@@ -419,20 +419,20 @@ namespace Dranolio.PanAd
                 .WithNetworkSize(AdMobNetworkBannerSizes.SMART_BANNER)
                 .Request();
             
-            _log.Debug("Smart Banner Requested for Android", string.Empty);
+            _log.Debug("Smart Banner Requested for Android");
         }
 
         public void CacheInterstitial()
         {
             if (!_interstitial)
             {
-                _log.Error("Interstitial is disabled", string.Empty);
+                _log.Error("Interstitial is disabled");
                 return;
             }
 
             if (_interstitialCachingInProgress)
             {
-                _log.Error("Interstitial is already caching", string.Empty);
+                _log.Error("Interstitial is already caching");
                 return;
             }
 
@@ -445,13 +445,13 @@ namespace Dranolio.PanAd
         {
             if (!_rewardedVideo)
             {
-                _log.Error("Rewarded Video is disabled", string.Empty);
+                _log.Error("Rewarded Video is disabled");
                 return;
             }
 
             if (_rewardedVideoCachingInProgress)
             {
-                _log.Error("Rewarded Video is already caching", string.Empty);
+                _log.Error("Rewarded Video is already caching");
                 return;
             }
 
@@ -466,13 +466,13 @@ namespace Dranolio.PanAd
         {
             if (!_offerWall)
             {
-                _log.Error("Offer Wall is disabled", string.Empty);
+                _log.Error("Offer Wall is disabled");
                 return;
             }
 
             if (_offerWallCachingInProgress)
             {
-                _log.Error("Offer Wall is already caching", string.Empty);
+                _log.Error("Offer Wall is already caching");
                 return;
             }
 
@@ -486,7 +486,7 @@ namespace Dranolio.PanAd
         //Callback Handlers
         private void OnNativeExceptionReceivedFromSdk(string message)
         {
-            _log.Error(message, string.Empty);
+            _log.Error(message);
         }
         
         /// <summary>
@@ -663,7 +663,7 @@ namespace Dranolio.PanAd
         private void OnCurrencyResponse(VirtualCurrencyResponse response)
         {
             _log.Info($"Delta of coins: {response.DeltaOfCoins}. Transaction ID: {response.LatestTransactionId}.\n" +
-                      $"Curreny ID: {response.CurrencyId}. Currency Name: {response.CurrencyName}. Is the default currency?: {response.DefaultCurrency}", string.Empty);
+                      $"Curreny ID: {response.CurrencyId}. Currency Name: {response.CurrencyName}. Is the default currency?: {response.DefaultCurrency}");
             // The delta is passed through as the SDK reports it; nothing here ties the response to
             // a specific rewarded video.
             AdRewardResult?.Invoke(true, response.DeltaOfCoins);
@@ -675,7 +675,7 @@ namespace Dranolio.PanAd
         /// <param name="vcsError">Holds the error details</param>
         private void OnCurrencyErrorResponse(VirtualCurrencyErrorResponse vcsError)
         {
-            _log.Error($"Delta of coins request failed.\nError Type: {vcsError.Type}\nError Code: {vcsError.Code}\nError Message: {vcsError.Message}", string.Empty);
+            _log.Error($"Delta of coins request failed.\nError Type: {vcsError.Type}\nError Code: {vcsError.Code}\nError Message: {vcsError.Message}");
             AdRewardResult?.Invoke(false, 0);
         }
         

@@ -181,7 +181,7 @@ namespace Dranolio.PanDownloadManager
         /// </summary>
         public bool DownloadFiles(List<PanDownloadRequest> requestedFiles)
         {
-            Log.Debug(string.Format("{0} files will be downloaded", requestedFiles.Count), string.Empty);
+            Log.Debug(string.Format("{0} files will be downloaded", requestedFiles.Count));
             
             if (_isLocked)
             {
@@ -205,7 +205,7 @@ namespace Dranolio.PanDownloadManager
             
             if (allAreCached)
             {
-                Log.Debug("All files are already downloaded. No need to download anything.", string.Empty);
+                Log.Debug("All files are already downloaded. No need to download anything.");
                 RespondDownloadRequest();
                 return true;
             }
@@ -248,7 +248,7 @@ namespace Dranolio.PanDownloadManager
             StopCoroutine("ControlLoop");
             StopCoroutine("DownloadAndCache");
             
-            Log.Debug("Response is sent. Downloaded File Count: " + _downloadedFiles.Count, string.Empty);
+            Log.Debug("Response is sent. Downloaded File Count: " + _downloadedFiles.Count);
             AllDownloadsAreCompleted?.Invoke(_downloadedFiles);
         }
 
@@ -327,8 +327,8 @@ namespace Dranolio.PanDownloadManager
                         CurrentProgress = www.progress;
                         CurrentDownloadRequest.CurrentProgress = CurrentProgress;
                         
-                        Log.Debug("Last Progress > " + _lastProgress + " Current Progress > " + CurrentProgress, string.Empty);
-                        Log.Debug("Time Passed > Total Seconds > " + timePassed.TotalSeconds, string.Empty);
+                        Log.Debug("Last Progress > " + _lastProgress + " Current Progress > " + CurrentProgress);
+                        Log.Debug("Time Passed > Total Seconds > " + timePassed.TotalSeconds);
                     }
 
                     // When a window closes, a baseline is recorded if none has yet reached 0.001;
@@ -347,11 +347,11 @@ namespace Dranolio.PanDownloadManager
                             var progressDiff = CurrentProgress - _lastProgress;
                             if (progressDiff < 0.02f)
                             {
-                                Log.Warning("TimeOut", string.Empty);
+                                Log.Warning("TimeOut");
                                 _isTimeOut = true;
                                 break;
                             }
-                            Log.Debug($"Check for timeout ->  + Current: {CurrentProgress} --- Last: {_lastProgress} --- Diff: {progressDiff}", string.Empty);
+                            Log.Debug($"Check for timeout ->  + Current: {CurrentProgress} --- Last: {_lastProgress} --- Diff: {progressDiff}");
                             _lastProgress = CurrentProgress;
                         }
 
@@ -386,7 +386,7 @@ namespace Dranolio.PanDownloadManager
                     // waiting on the lock.
                     if (_tryCount == MaxTryCount)
                     {
-                        Log.Error("Error while downloading: " + _downloadQueue.Dequeue().Uri, string.Empty);
+                        Log.Error("Error while downloading: " + _downloadQueue.Dequeue().Uri);
                         ConnectionLost?.Invoke();
                         DownloadCompleted?.Invoke(CurrentDownloadRequest, null);
                     }
@@ -475,7 +475,7 @@ namespace Dranolio.PanDownloadManager
             
             if (downloadedFile == null)
             {
-                Log.Warning("Downloaded file is NULL. File: " + downloadRequest.Uri.LocalPath, string.Empty);
+                Log.Warning("Downloaded file is NULL. File: " + downloadRequest.Uri.LocalPath);
                 return;
             }
 
@@ -499,7 +499,7 @@ namespace Dranolio.PanDownloadManager
             if (!String.IsNullOrEmpty(www.error))
             {
                 // Some error occurred while downloading
-                Log.Error("----->" + www.error, string.Empty);
+                Log.Error("----->" + www.error);
                 return null;
             }
             
@@ -526,12 +526,12 @@ namespace Dranolio.PanDownloadManager
                 }
                 else
                 {
-                    Log.Error("UNKNOWN_FILE_TYPE", string.Empty);
+                    Log.Error("UNKNOWN_FILE_TYPE");
                 }
             }
             else
             {
-                Log.Error("UNKNOWN_FILE_TYPE", string.Empty);
+                Log.Error("UNKNOWN_FILE_TYPE");
             }
 
             return downloadedFile;

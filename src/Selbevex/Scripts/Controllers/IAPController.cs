@@ -190,8 +190,7 @@ namespace Selbevex.Scripts.Controllers
             }
             else
             {
-                _log.Error(string.Concat(string.Format("Product Type ({0})", productId),
-                    " does not exist in IapProducts"));
+                _log.Error(string.Format("Product Type ({0}) does not exist in IapProducts", productId));
             }
         }
 
@@ -466,11 +465,11 @@ namespace Selbevex.Scripts.Controllers
         public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
         {
             IsPurchasing = false;
-            InAppProduct cProduct = _currentProduct != null ? _currentProduct.InAppProduct : _tempInappProduct;
+            InAppProduct inAppProduct = _currentProduct != null ? _currentProduct.InAppProduct : _tempInappProduct;
             _log.Warning(string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}",
                 product.definition.storeSpecificId, failureReason));
 
-            PurchaseItemFailed?.Invoke(cProduct, failureReason, _userInitiated);
+            PurchaseItemFailed?.Invoke(inAppProduct, failureReason, _userInitiated);
 
             if (_userInitiated)
             {
