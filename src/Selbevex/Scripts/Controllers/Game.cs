@@ -97,7 +97,7 @@ namespace Selbevex.Scripts.Controllers
                 return;
             }
 
-            PlayerData.Gold = (int) PlayerData.Gold + amount;
+            PlayerData.Gold += amount;
             PlayerData.Save();
             CurrencyChanged?.Invoke();
         }
@@ -170,10 +170,10 @@ namespace Selbevex.Scripts.Controllers
 
             if (Mode == GameMode.Endless)
             {
-                PlayerData.BestScore = Mathf.Max((int) PlayerData.BestScore, _score);
+                PlayerData.BestScore = Mathf.Max(PlayerData.BestScore, _score);
                 PlayerData.Save();
                 UIController.SkirmishResultPopupView.Score = _score;
-                UIController.SkirmishResultPopupView.BestScore = (int) PlayerData.BestScore;
+                UIController.SkirmishResultPopupView.BestScore = PlayerData.BestScore;
                 UIController.ChangeView(ContentType.SkirmishResult);
                 return;
             }

@@ -55,9 +55,9 @@ namespace Selbevex.Scripts.Controllers
         private bool _shielded;
         private int _furyCombo;
 
-        private List<GameObject> _coinPrefabs;
-        private List<GameObject> _shieldPrefabs;
-        private List<GameObject> _magnetPrefabs;
+        private List<GameObject> _coins;
+        private List<GameObject> _shields;
+        private List<GameObject> _magnets;
 
         public InputController InputController => _inputController;
         public ProjectileController ProjectileController => _projectileController;
@@ -177,28 +177,28 @@ namespace Selbevex.Scripts.Controllers
 
         public void CleanCollectables()
         {
-            foreach (var co in _coinPrefabs)
+            foreach (var co in _coins)
             {
                 PoolManager.ReleaseObject(co);
             }
-            _coinPrefabs.Clear();
-            foreach (var co in _shieldPrefabs)
+            _coins.Clear();
+            foreach (var co in _shields)
             {
                 PoolManager.ReleaseObject(co);
             }
-            _shieldPrefabs.Clear();
-            foreach (var co in _magnetPrefabs)
+            _shields.Clear();
+            foreach (var co in _magnets)
             {
                 PoolManager.ReleaseObject(co);
             }
-            _magnetPrefabs.Clear();
+            _magnets.Clear();
         }
 
         private void Start()
         {
-            _coinPrefabs = new List<GameObject>();
-            _shieldPrefabs = new List<GameObject>();
-            _magnetPrefabs = new List<GameObject>();
+            _coins = new List<GameObject>();
+            _shields = new List<GameObject>();
+            _magnets = new List<GameObject>();
             PoolManager.WarmPool(_coinPrefab, 25);
             PoolManager.WarmPool(_shieldPrefab, 2);
             PoolManager.WarmPool(_magnetPrefab, 2);
@@ -250,19 +250,19 @@ namespace Selbevex.Scripts.Controllers
             if (rocket.Target != null)
             {
                 GameObject coin = PoolManager.SpawnObject(_coinPrefab, position, Quaternion.identity);
-                _coinPrefabs.Add(coin);
+                _coins.Add(coin);
                 float value = UnityEngine.Random.value;
                 if (value <= .005f)
                 {
                     GameObject shield = PoolManager.SpawnObject(_shieldPrefab,
                         position + UnityEngine.Random.insideUnitCircle * UnityEngine.Random.value * 2f, Quaternion.identity);
-                    _shieldPrefabs.Add(shield);
+                    _shields.Add(shield);
                 }
                 else if (value <= .015f && !Game.Instance.PlayerData.IsVip) //REALLY low chance to be a magnet IF player is not VIP
                 {
-                    GameObject shield = PoolManager.SpawnObject(_magnetPrefab,
+                    GameObject magnet = PoolManager.SpawnObject(_magnetPrefab,
                         position + UnityEngine.Random.insideUnitCircle * UnityEngine.Random.value * 2f, Quaternion.identity);
-                    _magnetPrefabs.Add(shield);
+                    _magnets.Add(magnet);
                 }
 
                 if (FuryMode)
@@ -273,7 +273,7 @@ namespace Selbevex.Scripts.Controllers
                     for (int i = 0; i < count; i++)
                     {
                         GameObject addCoin = PoolManager.SpawnObject(_coinPrefab, position, Quaternion.identity);
-                        _coinPrefabs.Add(addCoin);
+                        _coins.Add(addCoin);
                         float angle = UnityEngine.Random.value * 360;
                         point.x = position.x + radius * Mathf.Sin(angle * Mathf.Deg2Rad);
                         point.y = position.y + radius * Mathf.Cos(angle * Mathf.Deg2Rad);
@@ -329,7 +329,7 @@ namespace Selbevex.Scripts.Controllers
             ShieldEffectEnded?.Invoke();
         }
 
-        private void OnGameOver(bool b)
+        private void OnGameOver(bool success)
         {
             _playerCarrier.gameObject.SetActive(false);
             if (FuryMode)

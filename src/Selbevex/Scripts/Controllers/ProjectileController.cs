@@ -206,7 +206,7 @@ namespace Selbevex.Scripts.Controllers
             Rocket.Exploded += RocketOnExploded;
             Rocket.Deactivated += RocketOnDeactivated;
             Rocket.CollidedWithRocket += RocketOnCollidedWithRocket;
-            RecursionRocket.ReadyForSplit += RecursionRocketOnReadyForSplit;;
+            RecursionRocket.ReadyForSplit += RecursionRocketOnReadyForSplit;
             ChallengeController.GameOver += OnGameOver;
             GameSceneController.GameStopped += OnGameStopped;
         }
@@ -218,7 +218,7 @@ namespace Selbevex.Scripts.Controllers
             Rocket.Exploded -= RocketOnExploded;
             Rocket.Deactivated -= RocketOnDeactivated;
             Rocket.CollidedWithRocket -= RocketOnCollidedWithRocket;
-            RecursionRocket.ReadyForSplit -= RecursionRocketOnReadyForSplit;;
+            RecursionRocket.ReadyForSplit -= RecursionRocketOnReadyForSplit;
             ChallengeController.GameOver -= OnGameOver;
             GameSceneController.GameStopped -= OnGameStopped;
         }
@@ -248,13 +248,13 @@ namespace Selbevex.Scripts.Controllers
             PoolManager.ReleaseObject(rocket.gameObject);
         }
 
-        private void RocketOnCollidedWithRocket(Rocket rocket1)
+        private void RocketOnCollidedWithRocket(Rocket rocket)
         {
         }
 
         private void PlayerOnContact(Collider2D collider2D)
         {
-            if (collider2D.gameObject.layer == 9)
+            if (collider2D.gameObject.layer == (int)GameLayersEnum.FurySpawn)
             {
                 RocketHitPlayer?.Invoke();
 
@@ -364,11 +364,11 @@ namespace Selbevex.Scripts.Controllers
             }
         }
 
-        private void LauncherOnReadyForLaunch(int i)
+        private void LauncherOnReadyForLaunch(int rocketType)
         {
             var angle = _furyMode ? Random.Range(0, 360) : DecideLaunchAngle();
             Debug.Log(angle + " degrees");
-            LaunchProjectile(i, _playerCarrier, true, CalculateLaunchPosition(angle, true), true);
+            LaunchProjectile(rocketType, _playerCarrier, true, CalculateLaunchPosition(angle, true), true);
         }
 
         private float DecideLaunchAngle()
@@ -449,9 +449,7 @@ namespace Selbevex.Scripts.Controllers
                 useAbsoluteAngle ? angle : angle + Vector2.SignedAngle(UpVector, _playerCarrier.Heading));
             offset.x *= 1.1f;
             offset.y *= 1.1f;
-            Vector3 pos = _playerTransform.position + (Vector3) offset;
-
-            return pos;
+            return _playerTransform.position + (Vector3) offset;
         }
 
         private Rocket GetAvailableProjectile(int type, Vector3? position = null, Quaternion? rotation = null)
@@ -539,7 +537,7 @@ namespace Selbevex.Scripts.Controllers
             _isPaused = isPaused;
         }
 
-        private void OnGameStarted(GameMode gameMode, bool b)
+        private void OnGameStarted(GameMode gameMode, bool resetPlayer)
         {
             _isPaused = false;
         }

@@ -64,7 +64,7 @@ namespace Selbevex.Scripts.Controllers
             Vibrator.Vibrate(750, Vibrator.Intensity.Default);
         }
 
-        private void OnEnemyEliminated(Enemy obj, bool isForce)
+        private void OnEnemyEliminated(Enemy enemy, bool isForce)
         {
             if (isForce) return;
             StartCoroutine(EnemyExplosion());
@@ -93,7 +93,7 @@ namespace Selbevex.Scripts.Controllers
             Vibrator.Vibrate(375, Vibrator.Intensity.Normal);
         }
 
-        private void OnFuryModeActivated(FuryData obj)
+        private void OnFuryModeActivated(FuryData furyData)
         {
             Vibrator.Vibrate(750, Vibrator.Intensity.Default);
         }
