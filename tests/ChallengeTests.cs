@@ -80,7 +80,7 @@ public class ChallengeTests
 
         TestGame.Start(dataPath);
         Assert.Equal(2, Game.Instance.PlayerData.ChallengeLevels[GameMode.TimeTrial]);
-        Assert.Equal(20, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(20, Game.Instance.PlayerData.Gold);
     }
 
     [Theory]
@@ -193,6 +193,6 @@ public class ChallengeTests
         Program.Wait(1f);
         Assert.Equal(GameMode.Waves, Game.Instance.Mode);
         Assert.Equal("0/10", TestGame.Text(scene, "Score"));
-        Assert.Equal(0, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(0, Game.Instance.PlayerData.Gold);
     }
 }

@@ -38,10 +38,10 @@ public class EndlessRunTests
         Assert.Equal(score, TestGame.Text(scene, "Score"));
         Assert.Equal(score, TestGame.Text(scene, "BestScore"));
         Assert.NotNull(TestGame.Text(scene, "NewHighScore"));
-        Assert.Equal(1, (int) scene.Game.PlayerData.Gold);
+        Assert.Equal(1, scene.Game.PlayerData.Gold);
 
         scene = TestGame.Start(dataPath);
-        Assert.Equal(int.Parse(score), (int) scene.Game.PlayerData.BestScore);
+        Assert.Equal(int.Parse(score), scene.Game.PlayerData.BestScore);
         Assert.Equal("1", TestGame.Text(scene, "GoldText"));
     }
 
@@ -128,11 +128,11 @@ public class EndlessRunTests
         Assert.Equal("+" + TestGame.Text(scene, "Score"), floating.text);
         var coin = Object.FindObjectsOfType<Coin>().Single(item => item.gameObject.activeInHierarchy);
         Program.Wait(0.5f);
-        Assert.Equal(0, (int) scene.Game.PlayerData.Gold);
+        Assert.Equal(0, scene.Game.PlayerData.Gold);
 
         coin.transform.position = Object.FindObjectOfType<Player>().transform.position;
         Program.Wait(0.1f);
-        Assert.Equal(1, (int) scene.Game.PlayerData.Gold);
+        Assert.Equal(1, scene.Game.PlayerData.Gold);
         Assert.Equal("1", TestGame.Text(scene, "GoldText"));
         Program.Wait(1f);
         Assert.False(coin.gameObject.activeInHierarchy);

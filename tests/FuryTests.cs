@@ -105,7 +105,7 @@ public class FuryTests
         var passedBy = SpawnCoinBeside(scene);
         Program.Wait(1f);
         Assert.True(passedBy.activeSelf);
-        Assert.Equal(0, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(0, Game.Instance.PlayerData.Gold);
 
         PoolManager.SpawnObject(scene.Prefabs.transform.Find("Magnet").gameObject,
             carrier.transform.position + (Vector3) carrier.Heading * 3f, Quaternion.identity);
@@ -115,7 +115,7 @@ public class FuryTests
         var pulled = SpawnCoinBeside(scene);
         Program.Wait(1f);
         Assert.False(pulled.activeSelf);
-        Assert.Equal(1, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(1, Game.Instance.PlayerData.Gold);
 
         Program.Wait(8f);
         Assert.True(coinMagnet.activeSelf);

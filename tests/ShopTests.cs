@@ -27,7 +27,7 @@ public class ShopTests
 
         Assert.True(Program.Click("ShipItem:Dart"));
         Program.Wait(0.5f);
-        Assert.Equal(15, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(15, Game.Instance.PlayerData.Gold);
         Assert.Equal("15", TestGame.Text(scene, "GoldText"));
         Assert.Equal("Dart(Clone)", scene.PlayerCarrier.Avatar.name);
 

@@ -17,7 +17,7 @@ public class StartTests
 
         Assert.Equal(ContentType.MainMenu, scene.UIController.CurrentView);
         Assert.True(scene.UIController.MainMenuPanelView.gameObject.activeInHierarchy);
-        Assert.Equal(7, (int) Game.Instance.PlayerData.Gold);
+        Assert.Equal(7, Game.Instance.PlayerData.Gold);
         Assert.Equal("7", TestGame.Text(scene, "GoldText"));
     }
 }
